@@ -40,3 +40,31 @@ public enum SoundEffect
 	unlock1,
 	NUM_SOUNDEFFECTS
 };
+
+/// <summary>
+/// What the game plays, each cue naming the SoundEffect it plays.
+/// </summary>
+public enum SoundCue
+{
+	SELECT = SoundEffect.b_select2,
+	HIGHLIGHT = SoundEffect.ui_touch1,
+	CONFIRM = SoundEffect.ui_hit1,
+	BACK = SoundEffect.ui_back1,
+	NAV = SoundEffect.ui_toggle1,
+	COLOR = SoundEffect.ui_toggle2,
+	GAME = SoundEffect.ui_toggle3,
+	COMBO = SoundEffect.b_destroy_combo2,
+	DESTROY = SoundEffect.b_destroy2,
+	POWER_READY = SoundEffect.power_ready1,
+	GAMEOVER = SoundEffect.gameover1,
+	POWER_MIX_UP = SoundEffect.power_use1,
+	POWER_SLOW_DOWN = SoundEffect.power_use2,
+	POWER_CHOP = SoundEffect.power_use3,
+	POWER_NO_CONNECTS = SoundEffect.power_use4,
+	POWER_COLOR_BLAST = SoundEffect.power_use5,
+	POWER_DESATURATE = SoundEffect.power_use6,
+	DANGER = SoundEffect.danger1,
+	POWER_DESTROYED = SoundEffect.power_destroy1,
+	ACHIEVE = SoundEffect.achieve1,
+	UNLOCK = SoundEffect.unlock1,
+};

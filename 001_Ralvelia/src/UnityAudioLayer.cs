@@ -6,8 +6,8 @@ using UnityEngine;
 /// </summary>
 public class UnityAudioLayer : MonoBehaviour {
 
-	public AudioClip[] sound_effects = new AudioClip[(int)Cues.NUM_CUES];
-	private float[] sound_effects_volume = new float[(int)Cues.NUM_CUES];
+	public AudioClip[] sound_effects = new AudioClip[(int)SoundEffect.NUM_SOUNDEFFECTS];
+	private float[] sound_effects_volume = new float[(int)SoundEffect.NUM_SOUNDEFFECTS];
 	private float x_offset = Ralvelia.RGame.SCREEN_CENTER.x;
 	private float y_offset = Ralvelia.RGame.SCREEN_CENTER.y;
 	private float x_scale = 1;
@@ -20,8 +20,8 @@ public class UnityAudioLayer : MonoBehaviour {
 	public bool music_enabled = true;
 	private AudioSource music_source;
 	private AudioLowPassFilter music_filter;
-	public AudioClip[] music_clips = new AudioClip[(int)Music.NUM_CLIPS];
-	private float[] music_clips_volume = new float[(int)Music.NUM_CLIPS];
+	public AudioClip[] music_clips = new AudioClip[(int)MusicClip.NUM_MUSIC_CLIPS];
+	private float[] music_clips_volume = new float[(int)MusicClip.NUM_MUSIC_CLIPS];
 	public int current_track;
 	public float current_filter;
 	public float current_filter2;
@@ -40,32 +40,32 @@ public class UnityAudioLayer : MonoBehaviour {
 	}
 	
 	public void InitVolumeLevels() {
-		sound_effects_volume[(int)Cues.CU_POOF_RIGHT] = 0.6f;
-		sound_effects_volume[(int)Cues.CU_TURN] = 0.7f;
-		sound_effects_volume[(int)Cues.CU_LETTER] = 0.5f;
-		sound_effects_volume[(int)Cues.CU_BUBBLE] = 0.3f;
-		sound_effects_volume[(int)Cues.CU_BUBBLE_POP] = 0.4f;
-		sound_effects_volume[(int)Cues.CU_SWAP] = 0.7f;
-		sound_effects_volume[(int)Cues.CU_PICKUP_LETTER] = 0.6f;
-		sound_effects_volume[(int)Cues.CU_PICKUP_COIN] = 0.6f;
-		sound_effects_volume[(int)Cues.CU_PICKUP_BONUS] = 0.6f;
-		sound_effects_volume[(int)Cues.CU_INCREASE_FILL] = 0.6f;
-		sound_effects_volume[(int)Cues.CU_INCREASE_MULTIPLIER] = 0.6f;
-		sound_effects_volume[(int)Cues.CU_ADD_PERCENTAGE_COMPLETE] = 0.6f;
-		sound_effects_volume[(int)Cues.CU_FILL_COMPLETE] = 0.6f;
-		sound_effects_volume[(int)Cues.CU_BALLOON_POP] = 0.6f;
-		sound_effects_volume[(int)Cues.CU_BUZZER_SAW] = 0.6f;
-		sound_effects_volume[(int)Cues.CU_MENU_SELECT] = 0.6f;
-		sound_effects_volume[(int)Cues.CU_UIDING] = 0.6f;
-		sound_effects_volume[(int)Cues.CU_UIDONG] = 0.6f;
-		sound_effects_volume[(int)Cues.CU_UIPAGE_START] = 0.6f;
-		sound_effects_volume[(int)Cues.CU_UIPAGE_END] = 0.6f;
-		sound_effects_volume[(int)Cues.CU_SFX_TRIGGER] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.achieve1] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.b_destroy2] = 0.7f;
+		sound_effects_volume[(int)SoundEffect.b_destroy2_one] = 0.5f;
+		sound_effects_volume[(int)SoundEffect.b_destroy_combo2] = 0.3f;
+		sound_effects_volume[(int)SoundEffect.b_select2] = 0.4f;
+		sound_effects_volume[(int)SoundEffect.danger1] = 0.7f;
+		sound_effects_volume[(int)SoundEffect.gameover1] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.power_destroy1] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.power_ready1] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.power_use1] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.power_use2] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.power_use3] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.power_use4] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.power_use5] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.power_use6] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.ui_back1] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.ui_hit1] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.ui_toggle1] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.ui_toggle2] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.ui_toggle3] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.ui_touch1] = 0.6f;
 		sound_effects_volume[21] = 0.6f;
 		sound_effects_volume[22] = 0.6f;
 		// Scales every entry by SOUND_VOLUME_MODIFIER, e.g. 0.6 becomes 0.48. Cues not set above
 		// stay at 0.
-		for (int i = 0; i < (int)Cues.NUM_CUES; i++) {
+		for (int i = 0; i < (int)SoundEffect.NUM_SOUNDEFFECTS; i++) {
 			sound_effects_volume[i] *= SOUND_VOLUME_MODIFIER;
 		}
 	}
@@ -79,21 +79,21 @@ public class UnityAudioLayer : MonoBehaviour {
 		point.y = (pos.y - y_offset)*y_scale;
 		point.z = 0f;
 		
-		if (effect < (int)Cues.NUM_CUES) {
+		if (effect < (int)SoundEffect.NUM_SOUNDEFFECTS) {
 			AudioSource.PlayClipAtPoint(sound_effects[effect], point, sound_effects_volume[effect]*volume_fx);
 		}
 	}
 	
 	//Create Cue for instant cues (Cross, MButton etc)
 	public void PlayCue(int effect) {
-		if (effect < (int)Cues.NUM_CUES) {
+		if (effect < (int)SoundEffect.NUM_SOUNDEFFECTS) {
 			AudioSource.PlayClipAtPoint(sound_effects[effect], camera_pos, sound_effects_volume[effect]*volume_fx);
 		}
 	}
 	
 	//Create Cue for instant cues (Cross, MButton etc)
 	public void PlayCueVolume(int effect, float volume) {
-		if (effect < (int)Cues.NUM_CUES) {
+		if (effect < (int)SoundEffect.NUM_SOUNDEFFECTS) {
 			AudioSource.PlayClipAtPoint(sound_effects[effect], camera_pos, sound_effects_volume[effect]*volume*volume_fx);
 		}
 	}
@@ -129,12 +129,12 @@ public class UnityAudioLayer : MonoBehaviour {
 		return music_source.isPlaying;
 	}
 	public void InitMusicVolume() {
-		music_clips_volume[(int)Music.CALM] = 0.35f;
-		music_clips_volume[(int)Music.ACTION] = 0.35f;
-		music_clips_volume[(int)Music.HIGHSCORES] = 0.35f;
-		music_clips_volume[(int)Music.MENU] = 0.35f;
+		music_clips_volume[(int)MusicClip.MENU] = 0.35f;
+		music_clips_volume[(int)MusicClip.CRUSH] = 0.35f;
+		music_clips_volume[(int)MusicClip.REACT] = 0.35f;
+		music_clips_volume[(int)MusicClip.THINK] = 0.35f;
 		// Each track ends up at 0.35*0.75 = 0.2625.
-		for (int i = 0; i < (int)Music.NUM_CLIPS; i++) {
+		for (int i = 0; i < (int)MusicClip.NUM_MUSIC_CLIPS; i++) {
 			music_clips_volume[i] *= MUSIC_VOLUME_MODIFIER;
 		}
 	}

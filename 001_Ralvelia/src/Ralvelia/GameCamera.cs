@@ -137,7 +137,7 @@ namespace Ralvelia
 			
 			switch(st)
 			{
-				case CameraShakeType.CAMERA_SHAKE:
+				case CameraShakeType.GENERIC_UPDOWN:
 					offset = (game.RandomUnitVector() * (current_strength * 10f));
 					// Horizontal movement is cut to 10%, so the shake is mostly vertical.
 					offset=Vector2.Scale(offset, new Vector2(0.1f, 1));

@@ -15,19 +15,85 @@ namespace Ralvelia
 		GS_OPTIONS
 	}
 
-	public enum GameSubState
+	public enum MenuState
 	{
-		SPAWN,
-		INTRO,
-		GAMEPLAY,
-		FALLBACK,
-		GROWTH,
+		INIT,
+		MAIN,
+		PLAY_LEVELS,
+		OPTIONS,
+		MORE_GAMES,
+		HIGH_SCORES,
+		THANKS,
+		QUIT_OUT,
+	}
+
+	public enum OptionState
+	{
+		INIT,
+		MENU,
+		CREDITS,
+		TRANSITION,
+	}
+
+	public enum LevelsState
+	{
+		INIT,
+		MENU,
+		PLAY_POWER_CHOSE,
+		TRANSITION,
+	}
+
+	public enum PowerState
+	{
+		INIT,
+		MENU,
+		PLAY,
+		TRANSITION,
+	}
+
+	public enum MoreGamesState
+	{
+		INIT,
+		MENU,
+		TRANSITION,
+	}
+
+	public enum StatsState
+	{
+		INIT,
+		MENU,
+		TRANSITION,
+	}
+
+	public enum PauseState
+	{
+		INIT,
+		MENU,
+		OUT_PLAYING,
+		OUT_QUITING,
+		OUT_OPTIONS,
+	}
+
+	public enum GameMode
+	{
+		THINK,
+		REACT,
+		CRUSH,
+	}
+
+	public enum GameplayState
+	{
+		INIT,
+		READY,
+		READY_2,
+		KILL_ROWS,
+		GROW,
 		SCRAMBLE,
-		CHOPPER,
-		FINISHED,
-		RESTART_DELAY,
-		FINISH_WAIT,
-		MENU_DELAY,
+		COLOR_CHOP,
+		GAMEOVER,
+		GAMEOVER_MENU,
+		BONUS,
+		RESTART,
 	};
 
 	public enum PowerType
@@ -71,12 +137,12 @@ namespace Ralvelia
 	}
 	
 	// UI Stuff
-	public enum UILayerTypes
+	public enum UILayer
 	{
 		BACK,
 		FRONT,
-		PAUSE,
-		NUM_LAYER_TYPES
+		TOP,
+		NUM_UILAYERS
 	}
 
 	/// <summary>

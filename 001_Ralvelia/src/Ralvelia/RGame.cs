@@ -743,7 +743,7 @@ namespace Ralvelia
 		public void InitDrawing()
 		{
 			url = new UnityRenderLayer[1];
-			for (int layer = 0; layer < (int)TextureLayer.NUM_URLS; layer++) 
+			for (int layer = 0; layer < (int)RenderLayers.NUM_RENDER_LAYERS; layer++) 
 			{
 				url[layer] = game_manager.render_layer_script[layer];
 				url[layer].material = game_manager.base_material;
@@ -752,7 +752,7 @@ namespace Ralvelia
 				url[layer].X_STEPS      = 8;
 				switch(layer)
 				{
-				case (int)TextureLayer.PRIMARY:
+				case (int)RenderLayers.GAMEPLAY_BASE:
 					url[layer].X_STEPS = 20;
 					break;
 				}
@@ -766,7 +766,7 @@ namespace Ralvelia
 		/// </summary>
 		public void Draw()
 		{
-			StartDrawing(url[(int)TextureLayer.PRIMARY]);
+			StartDrawing(url[(int)RenderLayers.GAMEPLAY_BASE]);
 
 			if(game_manager.iphone5==true)
 			{
@@ -2967,18 +2967,19 @@ namespace Ralvelia
 
 			// Checks run from the highest threshold down, and only one message is shown per call.
 			// Going from 900 to 2600 XP crosses 1000 and 2500 but announces only power 2.
-			// Comparisons are strict on both sides. Code 6 stands for the CRUSH mode threshold.
-			if(new_xp>power_xp[5] && old_xp < power_xp[5])
+			// A threshold opens once XP passes it, so XP resting exactly on it is still locked.
+			// Code 6 stands for the CRUSH mode threshold.
+			if(new_xp>power_xp[5] && old_xp <= power_xp[5])
 				power_unlocked=5;
-			else if(new_xp > power_xp[4] && old_xp < power_xp[4])
+			else if(new_xp > power_xp[4] && old_xp <= power_xp[4])
 				power_unlocked = 4;
-			else if(new_xp > power_xp[3] && old_xp < power_xp[3])
+			else if(new_xp > power_xp[3] && old_xp <= power_xp[3])
 				power_unlocked = 3;
-			else if(new_xp > crush_xp && old_xp < crush_xp)
+			else if(new_xp > crush_xp && old_xp <= crush_xp)
 				power_unlocked = 6;
-			else if(new_xp > power_xp[2] && old_xp < power_xp[2])
+			else if(new_xp > power_xp[2] && old_xp <= power_xp[2])
 				power_unlocked = 2;
-			else if (new_xp > power_xp[1] && old_xp < power_xp[1])
+			else if (new_xp > power_xp[1] && old_xp <= power_xp[1])
 				power_unlocked = 1;
 
 
@@ -3510,9 +3511,9 @@ namespace Ralvelia
 			{
 				if(Input.GetKeyDown(KeyCode.A)==true)
 				{
-					NewAchievement(achievements.achieve_names[(int)AchievementID.firestarter],(int)AchievementID.firestarter);
-					NewAchievement(achievements.achieve_names[(int)AchievementID.sizzling],(int)AchievementID.sizzling);
-					NewAchievement(achievements.achieve_names[(int)AchievementID.arson],(int)AchievementID.arson);
+					NewAchievement(achievements.achieve_names[(int)AchieveType.POWERS_5_EACH],(int)AchieveType.POWERS_5_EACH);
+					NewAchievement(achievements.achieve_names[(int)AchieveType.MODES_20_EACH],(int)AchieveType.MODES_20_EACH);
+					NewAchievement(achievements.achieve_names[(int)AchieveType.COMBO_30],(int)AchieveType.COMBO_30);
 				}
 				if(Input.GetKeyDown(KeyCode.Space)==true)
 				{
@@ -4640,13 +4641,13 @@ namespace Ralvelia
 			switch(game_mode)
 			{
 			case (int)GameMode.THINK:
-				PlayMusicTrack((int)MusicClip.PLAYING2);
+				PlayMusicTrack((int)MusicClip.THINK);
 				break;
 			case (int)GameMode.REACT:
-				PlayMusicTrack((int)MusicClip.PLAYING1);
+				PlayMusicTrack((int)MusicClip.REACT);
 				break;
 			case (int)GameMode.CRUSH:
-				PlayMusicTrack((int)MusicClip.PLAYING0);
+				PlayMusicTrack((int)MusicClip.CRUSH);
 				break;
 			}
 		}
@@ -4788,7 +4789,7 @@ namespace Ralvelia
 			game_mode = LocalGetInt("GM",game_mode);
 			power_selected = LocalGetInt("PS",power_selected);
 
-			for(int i=0;i<(int)AchievementID.NUM_ACHIEVES;i++)
+			for(int i=0;i<(int)AchieveType.NUM_ACHIEVEMENTS;i++)
 			{
 				achievements.achieve_complete[i] = LocalGetBool("AC"+i.ToString(),achievements.achieve_complete[i]);
 				achievements.achieve_value[i] = LocalGetInt("AV"+i.ToString(),(int)achievements.achieve_value[i]);
@@ -4822,7 +4823,7 @@ namespace Ralvelia
 			// The Cloud* getters return their defaults, so this currently leaves every value
 			// unchanged.
 			game_xp = CloudGetInt("XP",game_xp);
-			for(int i=0;i<(int)AchievementID.NUM_ACHIEVES;i++)
+			for(int i=0;i<(int)AchieveType.NUM_ACHIEVEMENTS;i++)
 			{
 				achievements.achieve_complete[i] = CloudGetBool("AC"+i.ToString(),achievements.achieve_complete[i]);
 				achievements.achieve_value[i] = CloudGetInt("AV"+i.ToString(),(int)achievements.achieve_value[i]);
@@ -4865,7 +4866,7 @@ namespace Ralvelia
 			LocalSetInt("GM",game_mode);
 			LocalSetInt("PS",power_selected);
 			LocalSetInt("XP",game_xp);
-			for(int i=0;i<(int)AchievementID.NUM_ACHIEVES;i++)
+			for(int i=0;i<(int)AchieveType.NUM_ACHIEVEMENTS;i++)
 			{
 				LocalSetBool("AC"+i.ToString(),achievements.achieve_complete[i]);
 				LocalSetInt("AV"+i.ToString(),(int)achievements.achieve_value[i]);
@@ -4898,7 +4899,7 @@ namespace Ralvelia
 		public void SaveToCloud()
 		{
 			CloudSetInt("XP",game_xp);
-			for(int i=0;i<(int)AchievementID.NUM_ACHIEVES;i++)
+			for(int i=0;i<(int)AchieveType.NUM_ACHIEVEMENTS;i++)
 			{
 				CloudSetBool("AC"+i.ToString(),achievements.achieve_complete[i]);
 				CloudSetInt("AV"+i.ToString(),(int)achievements.achieve_value[i]);

@@ -1,0 +1,129 @@
+using UnityEngine;
+using Ralvelia;
+using Xunit;
+
+public class HudTests
+{
+	private Play Game()
+	{
+		Play p = new Play();
+		p.StartGame(GameMode.THINK, PowerType.SCRAMBLE);
+		p.Freeze();
+		return p;
+	}
+
+	[Fact]
+	public void ThePowerButtonUsesOnlyACharge()
+	{
+		Play p = Game();
+		int cost = p.game.power_required;
+		p.TapButton(UIElementType.POWERS, 0);
+		Assert.Equal(cost, p.game.power_required);
+		Assert.Equal((int)GameplayState.READY_2, p.game.sub_state);
+
+		p.game.power_acquired = cost;
+		p.TapButton(UIElementType.POWERS, 0);
+		Assert.Equal(cost + 250, p.game.power_required);
+		Assert.Equal((int)GameplayState.SCRAMBLE, p.game.sub_state);
+	}
+
+	[Fact]
+	public void AClearThatFillsTheChargeMakesThePowerReady()
+	{
+		Play p = Game();
+		p.game.power_acquired = p.game.power_required - 4;
+		p.Lay("00.....");
+		p.TapCell(0, 0);
+		Assert.True(p.game.power_ready);
+		Assert.NotNull(p.Element(UIElementType.POPUP_POWER_READY));
+		p.Frames(200);
+		Assert.Null(p.Element(UIElementType.POPUP_POWER_READY));
+	}
+
+	[Fact]
+	public void ThePauseButtonAndTheSystemPauseThePlay()
+	{
+		Play p = Game();
+		p.TapButton(UIElementType.PAUSE_BUTTON, 9);
+		Assert.True(p.game.paused);
+		p.Frames(2);
+		p.TapButton(UIElementType.PAUSE, 9);
+		p.Frames(40);
+		Assert.False(p.game.paused);
+
+		p.host.Command("pause");
+		Assert.True(p.game.paused);
+		p.Frames(2);
+		p.TapButton(UIElementType.PAUSE, 1);
+		p.Frames(40);
+		Assert.Equal(GameState.GS_LEVELS, p.game.game_state);
+		Assert.Equal(0, p.Blocks());
+	}
+
+	[Fact]
+	public void AchievementsShowInTurnAfterTheirDelay()
+	{
+		Play p = Game();
+		p.game.achievements.AchieveMax(4, 1);
+		p.game.achievements.AchieveMax(3, 10);
+		Assert.Equal(2000, p.game.game_xp);
+		p.Frames(30);
+		UIElement first = p.game.ui_manager[2].ui_element[0];
+		UIElement second = p.game.ui_manager[2].ui_element[1];
+		Assert.Equal(UIElementType.POPUP_GOAL, first.type);
+		Assert.Equal(p.game.achievements.achieve_names[4], first.s1);
+		Assert.True(first.fade > 0f);
+		// The second goal's 1000 XP passes power 1's threshold, and its unlock waits its turn.
+		Assert.Equal(UIElementType.POPUP_UNLOCK, second.type);
+		Assert.True(second.alive && second.anim_state3 > 0f);
+
+		p.Frames(330);
+		Assert.False(first.alive);
+		Assert.True(second.fade > 0f);
+		p.Frames(330);
+		Assert.False(second.alive);
+	}
+
+	[Fact]
+	public void AnUnlockIsAnnouncedWhenXpPassesItsThreshold()
+	{
+		Play p = Game();
+		p.game.AddXP(1000);
+		Assert.False(p.game.ui_manager[2].TypeExists(UIElementType.POPUP_UNLOCK));
+		p.game.AddXP(1);
+		Assert.True(p.game.ui_manager[2].TypeExists(UIElementType.POPUP_UNLOCK));
+		Assert.Equal("SLOW", p.game.ui_manager[2].ui_element[0].s2);
+	}
+
+	[Fact]
+	public void LostPowerParticlesRiseFadeAndDie()
+	{
+		Play p = Game();
+		p.game.PowerDeathEffects();
+		ParticleManager pm = p.game.particle_bg;
+		Vector2[] start = new Vector2[pm.MAX_PARTICLES];
+		int thrown = 0;
+		for (int i = 0; i < pm.MAX_PARTICLES; i++)
+		{
+			start[i] = pm.particle[i].position;
+			thrown += (pm.particle[i].alive == true ? 1 : 0);
+		}
+		Assert.Equal(14, thrown);
+		p.Frames(10);
+		int risen = 0;
+		for (int i = 0; i < pm.MAX_PARTICLES; i++)
+		{
+			if (pm.particle[i].alive == true)
+			{
+				Assert.True(pm.particle[i].color.a < 1f);
+				risen += (pm.particle[i].position.y < start[i].y ? 1 : 0);
+			}
+		}
+		Assert.True(risen >= 7);
+		p.Frames(240);
+		for (int i = 0; i < pm.MAX_PARTICLES; i++)
+		{
+			Assert.False(pm.particle[i].alive);
+		}
+	}
+}
