@@ -24,43 +24,15 @@ namespace UnityEngine
 			return new Vector2(a.x * b.x, a.y * b.y);
 		}
 
-		public static float Distance(Vector2 a, Vector2 b)
-		{
-			return (a - b).magnitude;
-		}
-
-		public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-		}
-
 		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
 		public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
 		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
 		public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
 		public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-		public static bool operator ==(Vector2 a, Vector2 b) => (a - b).magnitude < 1e-5f;
-		public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
 
 		public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
 		public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-
-		public override bool Equals(object other)
-		{
-			return other is Vector2 v && x.Equals(v.x) && y.Equals(v.y);
-		}
-
-		public override int GetHashCode()
-		{
-			return System.HashCode.Combine(x, y);
-		}
-
-		public override string ToString()
-		{
-			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
-		}
 	}
 
 	public struct Vector3
@@ -78,25 +50,10 @@ namespace UnityEngine
 
 		public static Vector3 zero => new Vector3(0f, 0f, 0f);
 		public static Vector3 one => new Vector3(1f, 1f, 1f);
-		public static Vector3 up => new Vector3(0f, 1f, 0f);
-		public static Vector3 forward => new Vector3(0f, 0f, 1f);
-		public static Vector3 right => new Vector3(1f, 0f, 0f);
 
 		public float magnitude => (float)System.Math.Sqrt(x * x + y * y + z * z);
 
-		public Vector3 normalized
-		{
-			get
-			{
-				float m = magnitude;
-				return m > 1e-5f ? this / m : zero;
-			}
-		}
-
-		public static float Dot(Vector3 a, Vector3 b)
-		{
-			return a.x * b.x + a.y * b.y + a.z * b.z;
-		}
+		public Vector3 normalized => this / magnitude;
 
 		public static Vector3 Cross(Vector3 a, Vector3 b)
 		{
@@ -105,27 +62,9 @@ namespace UnityEngine
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-		public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
 		public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
 		public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
 		public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
-		public static bool operator ==(Vector3 a, Vector3 b) => (a - b).magnitude < 1e-5f;
-		public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
-
-		public override bool Equals(object other)
-		{
-			return other is Vector3 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z);
-		}
-
-		public override int GetHashCode()
-		{
-			return System.HashCode.Combine(x, y, z);
-		}
-
-		public override string ToString()
-		{
-			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
-		}
 	}
 
 	public struct Color
@@ -148,18 +87,11 @@ namespace UnityEngine
 		}
 
 		public static Color white => new Color(1f, 1f, 1f, 1f);
-		public static Color black => new Color(0f, 0f, 0f, 1f);
-		public static Color clear => new Color(0f, 0f, 0f, 0f);
 
 		public static Color Lerp(Color a, Color b, float t)
 		{
 			t = Mathf.Clamp01(t);
 			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-		}
-
-		public override string ToString()
-		{
-			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
 		}
 	}
 
@@ -180,7 +112,9 @@ namespace UnityEngine
 
 		public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-		// Unity applies z first, then x, then y: q = qy * qx * qz.
+		/// <summary>
+		/// Degrees; as in Unity, z is applied first, then x, then y.
+		/// </summary>
 		public static Quaternion Euler(float x, float y, float z)
 		{
 			float hx = x * Mathf.Deg2Rad * 0.5f;
@@ -220,17 +154,11 @@ namespace UnityEngine
 			this.origin = origin;
 			this.direction = direction.normalized;
 		}
-
-		public Vector3 GetPoint(float distance)
-		{
-			return origin + direction * distance;
-		}
 	}
 
 	public struct RaycastHit
 	{
 		public Vector3 point;
-		public Vector3 normal;
 		public float distance;
 	}
 
@@ -249,17 +177,13 @@ namespace UnityEngine
 	public static class Mathf
 	{
 		public const float PI = (float)System.Math.PI;
-		public const float Infinity = float.PositiveInfinity;
 		public const float Deg2Rad = PI / 180f;
-		public const float Rad2Deg = 180f / PI;
 
 		public static float Sin(float f) => (float)System.Math.Sin(f);
 		public static float Cos(float f) => (float)System.Math.Cos(f);
 		public static float Tan(float f) => (float)System.Math.Tan(f);
 		public static float Atan2(float y, float x) => (float)System.Math.Atan2(y, x);
-		public static float Sqrt(float f) => (float)System.Math.Sqrt(f);
 		public static float Abs(float f) => System.Math.Abs(f);
-		public static int Abs(int i) => System.Math.Abs(i);
 		public static float Min(float a, float b) => a < b ? a : b;
 		public static int Min(int a, int b) => a < b ? a : b;
 		public static float Max(float a, float b) => a > b ? a : b;
@@ -267,36 +191,8 @@ namespace UnityEngine
 		public static float Floor(float f) => (float)System.Math.Floor(f);
 		public static int FloorToInt(float f) => (int)System.Math.Floor(f);
 		public static int RoundToInt(float f) => (int)System.Math.Round(f);
-		public static float Sign(float f) => f >= 0f ? 1f : -1f;
-
-		public static float Clamp(float value, float min, float max)
-		{
-			if (value < min)
-			{
-				return min;
-			}
-			if (value > max)
-			{
-				return max;
-			}
-			return value;
-		}
-
-		public static int Clamp(int value, int min, int max)
-		{
-			if (value < min)
-			{
-				return min;
-			}
-			if (value > max)
-			{
-				return max;
-			}
-			return value;
-		}
-
+		public static float Clamp(float value, float min, float max) => value < min ? min : (value > max ? max : value);
 		public static float Clamp01(float value) => Clamp(value, 0f, 1f);
-
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 	}
 
@@ -304,19 +200,17 @@ namespace UnityEngine
 	{
 		private static System.Random generator = new System.Random();
 
-		public static void InitState(int seed)
-		{
-			generator = new System.Random(seed);
-		}
-
 		public static float Range(float min, float max)
 		{
 			return min + (float)generator.NextDouble() * (max - min);
 		}
 
+		/// <summary>
+		/// max is excluded.
+		/// </summary>
 		public static int Range(int min, int max)
 		{
-			return max > min ? generator.Next(min, max) : min;
+			return generator.Next(min, max);
 		}
 	}
 }

@@ -75,11 +75,6 @@ namespace UnityEngine
 			}
 			return found.ToArray();
 		}
-
-		public static implicit operator bool(Object o)
-		{
-			return !ReferenceEquals(o, null) && !o.destroyed;
-		}
 	}
 
 	public class GameObject : Object
@@ -88,10 +83,6 @@ namespace UnityEngine
 
 		private readonly List<Component> components = new List<Component>();
 		public Transform transform;
-
-		public GameObject() : this("New Game Object")
-		{
-		}
 
 		public GameObject(string name)
 		{
@@ -126,41 +117,6 @@ namespace UnityEngine
 		public Component AddComponent(string className)
 		{
 			System.Type type = System.Type.GetType("UnityEngine." + className);
-			if (type == null)
-			{
-				foreach (System.Reflection.Assembly assembly in System.AppDomain.CurrentDomain.GetAssemblies())
-				{
-					System.Type[] types;
-					try
-					{
-						types = assembly.GetTypes();
-					}
-					catch (System.Reflection.ReflectionTypeLoadException e)
-					{
-						types = e.Types;
-					}
-					foreach (System.Type candidate in types)
-					{
-						if (candidate == null)
-						{
-							continue;
-						}
-						if ((candidate.Name == className || candidate.FullName == className) && typeof(Component).IsAssignableFrom(candidate))
-						{
-							type = candidate;
-							break;
-						}
-					}
-					if (type != null)
-					{
-						break;
-					}
-				}
-			}
-			if (type == null || !typeof(Component).IsAssignableFrom(type))
-			{
-				return null;
-			}
 			Component component = (Component)System.Activator.CreateInstance(type);
 			Attach(component);
 			return component;
@@ -209,13 +165,6 @@ namespace UnityEngine
 			foreach (Component component in components.ToArray())
 			{
 				component.DestroyNow();
-			}
-			foreach (GameObject child in live.ToArray())
-			{
-				if (child.transform != null && child.transform.parent == transform)
-				{
-					child.DestroyNow();
-				}
 			}
 		}
 	}
@@ -266,7 +215,6 @@ namespace UnityEngine
 
 	public class Behaviour : Component
 	{
-		public bool enabled = true;
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -284,12 +232,6 @@ namespace UnityEngine
 	{
 		public float fov = 60f;
 		public Color backgroundColor;
-
-		public float fieldOfView
-		{
-			get { return fov; }
-			set { fov = value; }
-		}
 
 		public static Camera main
 		{
@@ -376,11 +318,8 @@ namespace UnityEngine
 			{
 				return false;
 			}
-			float[] normal = { 0f, 0f, 0f };
-			normal[enter_axis] = dir[enter_axis] > 0f ? -1f : 1f;
-			hitInfo.point = ray.GetPoint(t_enter);
+			hitInfo.point = ray.origin + ray.direction * t_enter;
 			hitInfo.distance = t_enter;
-			hitInfo.normal = new Vector3(normal[0], normal[1], normal[2]);
 			return true;
 		}
 	}
@@ -393,17 +332,6 @@ namespace UnityEngine
 	{
 		public Texture mainTexture;
 		public int renderQueue = 2000;
-
-		public Material()
-		{
-		}
-
-		public Material(Material source)
-		{
-			name = source.name;
-			mainTexture = source.mainTexture;
-			renderQueue = source.renderQueue;
-		}
 	}
 
 	public class Mesh : Object
@@ -445,7 +373,6 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		private Material current_material;
-		public bool enabled = true;
 
 		public Material material
 		{

@@ -34,11 +34,8 @@ namespace UnityEngine
 
 	public enum RuntimePlatform
 	{
-		OSXEditor,
-		WindowsEditor,
 		IPhonePlayer,
-		Android,
-		LinuxPlayer
+		Android
 	}
 
 	public static class Application
@@ -76,8 +73,7 @@ namespace UnityEngine
 		LeftControl,
 		RightControl,
 		LeftAlt,
-		RightAlt,
-		Menu
+		RightAlt
 	}
 
 	public enum DeviceOrientation
