@@ -4,18 +4,10 @@ using Xunit;
 
 public class BoardTests
 {
-	private Play Game()
-	{
-		Play p = new Play();
-		p.StartGame(GameMode.THINK, PowerType.SCRAMBLE);
-		p.Freeze();
-		return p;
-	}
-
 	[Fact]
 	public void ATappedGroupIsClearedAndTheGapFallsBack()
 	{
-		Play p = Game();
+		Play p = Play.StillGame();
 		// Columns 6 and 0 are neighbours, so the group of colour 0 in row 0 is three blocks.
 		p.Lay("0012120",
 			  "1......");
@@ -39,7 +31,7 @@ public class BoardTests
 	[Fact]
 	public void ASoloTapClearsNothingAndAHeldTouchShowsTheGroup()
 	{
-		Play p = Game();
+		Play p = Play.StillGame();
 		p.Lay("0012120");
 		p.TapCell(3, 0);
 		Assert.Equal(0, p.game.game_score);
@@ -62,7 +54,7 @@ public class BoardTests
 	[Fact]
 	public void ARainbowJoinsAGroupOfAnyColour()
 	{
-		Play p = Game();
+		Play p = Play.StillGame();
 		p.Lay("1R2....",
 			  ".2.....");
 		p.TapCell(2, 0);
@@ -74,7 +66,7 @@ public class BoardTests
 	[Fact]
 	public void AFullRowEntersAtTheFarEndWhenGrowthReachesOne()
 	{
-		Play p = Game();
+		Play p = Play.StillGame();
 		p.Lay("0000000",
 			  "1111111");
 		p.grid.growth = 0.99f;
@@ -90,7 +82,7 @@ public class BoardTests
 	[Fact]
 	public void TheFirstOverflowCostsThePowerAndTheSecondEndsTheGame()
 	{
-		Play p = Game();
+		Play p = Play.StillGame();
 		string[] rows = new string[18];
 		for (int r = 0; r < 18; r++)
 		{

@@ -4,18 +4,10 @@ using Xunit;
 
 public class HudTests
 {
-	private Play Game()
-	{
-		Play p = new Play();
-		p.StartGame(GameMode.THINK, PowerType.SCRAMBLE);
-		p.Freeze();
-		return p;
-	}
-
 	[Fact]
 	public void ThePowerButtonUsesOnlyACharge()
 	{
-		Play p = Game();
+		Play p = Play.StillGame();
 		int cost = p.game.power_required;
 		p.TapButton(UIElementType.POWERS, 0);
 		Assert.Equal(cost, p.game.power_required);
@@ -30,7 +22,7 @@ public class HudTests
 	[Fact]
 	public void AClearThatFillsTheChargeMakesThePowerReady()
 	{
-		Play p = Game();
+		Play p = Play.StillGame();
 		p.game.power_acquired = p.game.power_required - 4;
 		p.Lay("00.....");
 		p.TapCell(0, 0);
@@ -43,7 +35,7 @@ public class HudTests
 	[Fact]
 	public void ThePauseButtonAndTheSystemPauseThePlay()
 	{
-		Play p = Game();
+		Play p = Play.StillGame();
 		p.TapButton(UIElementType.PAUSE_BUTTON, 9);
 		Assert.True(p.game.paused);
 		p.Frames(2);
@@ -63,7 +55,7 @@ public class HudTests
 	[Fact]
 	public void AchievementsShowInTurnAfterTheirDelay()
 	{
-		Play p = Game();
+		Play p = Play.StillGame();
 		p.game.achievements.AchieveMax(4, 1);
 		p.game.achievements.AchieveMax(3, 10);
 		Assert.Equal(2000, p.game.game_xp);
@@ -87,7 +79,7 @@ public class HudTests
 	[Fact]
 	public void AnUnlockIsAnnouncedWhenXpPassesItsThreshold()
 	{
-		Play p = Game();
+		Play p = Play.StillGame();
 		p.game.AddXP(1000);
 		Assert.False(p.game.ui_manager[2].TypeExists(UIElementType.POPUP_UNLOCK));
 		p.game.AddXP(1);
@@ -98,7 +90,7 @@ public class HudTests
 	[Fact]
 	public void LostPowerParticlesRiseFadeAndDie()
 	{
-		Play p = Game();
+		Play p = Play.StillGame();
 		p.game.PowerDeathEffects();
 		ParticleManager pm = p.game.particle_bg;
 		Vector2[] start = new Vector2[pm.MAX_PARTICLES];

@@ -135,6 +135,17 @@ public class Play
 	}
 
 	/// <summary>
+	/// A THINK game with REMIX whose stack holds still.
+	/// </summary>
+	public static Play StillGame()
+	{
+		Play p = new Play();
+		p.StartGame(GameMode.THINK, PowerType.SCRAMBLE);
+		p.Freeze();
+		return p;
+	}
+
+	/// <summary>
 	/// Empties the board and lays blocks: each string is a row from row 0, one character a
 	/// column, '.' empty, '0'-'2' a colour, 'R' a rainbow.
 	/// </summary>

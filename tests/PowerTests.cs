@@ -8,9 +8,7 @@ public class PowerTests
 	/// </summary>
 	private Play Charged(PowerType power, params string[] rows)
 	{
-		Play p = new Play();
-		p.StartGame(GameMode.THINK, PowerType.SCRAMBLE);
-		p.Freeze();
+		Play p = Play.StillGame();
 		p.Lay(rows);
 		p.game.power_selected = (int)power;
 		p.game.SetPowerRequired();
