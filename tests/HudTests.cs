@@ -33,6 +33,44 @@ public class HudTests
 	}
 
 	[Fact]
+	public void HoldingAdvanceBringsTheStackOnInThink()
+	{
+		Play p = Play.StillGame();
+		p.Lay("0120120");
+		Vector2 s = p.ScreenOf(p.ButtonAt(UIElementType.POWERS, 8).Value);
+		p.host.Touches(s);
+		p.Frames(30);
+		Assert.True(p.game.think_advance);
+		p.host.Touches();
+		p.Frames(2);
+		Assert.False(p.game.think_advance);
+		Assert.True(p.Blocks() >= 14);
+		Assert.Equal(0, p.game.grid.cells[0, p.game.grid.tallest_combined].c_idx);
+	}
+
+	[Fact]
+	public void ADangerWarningShowsWhileAColumnNearsThePlayer()
+	{
+		Play p = Play.StillGame();
+		string[] rows = new string[16];
+		for (int r = 0; r < 16; r++)
+		{
+			rows[r] = (r % 2 == 0 ? "1" : "2") + "......";
+		}
+		p.Lay(rows);
+		p.Frames(2);
+		Assert.True(p.game.danger_level > 0.5f);
+		Assert.True(p.game.row_danger[0] > 0.5f);
+		Assert.Equal(0f, p.game.row_danger[1]);
+		Assert.True(p.Element(UIElementType.POPUP_DANGER).flash);
+
+		p.Lay("1......");
+		p.Frames(2);
+		Assert.Equal(0f, p.game.danger_level);
+		Assert.False(p.Element(UIElementType.POPUP_DANGER).flash);
+	}
+
+	[Fact]
 	public void ThePauseButtonAndTheSystemPauseThePlay()
 	{
 		Play p = Play.StillGame();
