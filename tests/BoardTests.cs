@@ -83,11 +83,7 @@ public class BoardTests
 	public void TheFirstOverflowCostsThePowerAndTheSecondEndsTheGame()
 	{
 		Play p = Play.StillGame();
-		string[] rows = new string[18];
-		for (int r = 0; r < 18; r++)
-		{
-			rows[r] = (r % 2 == 0 ? "0" : "1") + "......";
-		}
+		string[] rows = Play.Column(18);
 		p.Lay(rows);
 		p.grid.growth = 0.99f;
 		p.game.game_accel = 1f;

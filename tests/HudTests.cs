@@ -52,12 +52,7 @@ public class HudTests
 	public void ADangerWarningShowsWhileAColumnNearsThePlayer()
 	{
 		Play p = Play.StillGame();
-		string[] rows = new string[16];
-		for (int r = 0; r < 16; r++)
-		{
-			rows[r] = (r % 2 == 0 ? "1" : "2") + "......";
-		}
-		p.Lay(rows);
+		p.Lay(Play.Column(16));
 		p.Frames(2);
 		Assert.True(p.game.danger_level > 0.5f);
 		Assert.True(p.game.row_danger[0] > 0.5f);

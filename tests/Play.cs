@@ -164,6 +164,19 @@ public class Play
 		}
 	}
 
+	/// <summary>
+	/// Rows for Lay: column 0 filled from row 0 for that many rows, colours 0 and 1 by turns.
+	/// </summary>
+	public static string[] Column(int rows)
+	{
+		string[] r = new string[rows];
+		for (int i = 0; i < rows; i++)
+		{
+			r[i] = (i % 2 == 0 ? "0" : "1") + "......";
+		}
+		return r;
+	}
+
 	public int Count(Func<Cell, bool> f)
 	{
 		int n = 0;
