@@ -79,15 +79,12 @@ namespace UnityEngine
 
 	public class GameObject : Object
 	{
-		private static readonly List<GameObject> live = new List<GameObject>();
-
 		private readonly List<Component> components = new List<Component>();
 		public Transform transform;
 
 		public GameObject(string name)
 		{
 			this.name = name;
-			live.Add(this);
 			Register(this);
 			transform = AddComponent<Transform>();
 		}
@@ -96,8 +93,7 @@ namespace UnityEngine
 
 		public static GameObject Find(string name)
 		{
-			ProcessPendingDestroys();
-			foreach (GameObject go in live)
+			foreach (GameObject go in FindObjectsOfType<GameObject>())
 			{
 				if (go.name == name)
 				{
@@ -161,7 +157,6 @@ namespace UnityEngine
 		internal override void DestroyNow()
 		{
 			base.DestroyNow();
-			live.Remove(this);
 			foreach (Component component in components.ToArray())
 			{
 				component.DestroyNow();
