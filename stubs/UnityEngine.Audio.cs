@@ -15,7 +15,13 @@ namespace UnityEngine
 
 	public class AudioSource : Behaviour
 	{
-		public AudioClip clip;
+		private AudioClip source_clip;
+		public AudioClip clip
+		{
+			get { return source_clip; }
+			// A playing source that is given a different clip stops, as Unity's does.
+			set { isPlaying = isPlaying && value == source_clip; source_clip = value; }
+		}
 		public float volume = 1f;
 		public bool loop;
 		public float pitch = 1f;

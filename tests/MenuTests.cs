@@ -116,6 +116,31 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void MusicFollowsTheModeAndTheScreen()
+	{
+		Play p = new Play();
+		StringWriter output = new StringWriter();
+		TextWriter old_out = Console.Out;
+		Console.SetOut(output);
+		try
+		{
+			p.StartGame(GameMode.REACT, PowerType.SCRAMBLE);
+			Assert.Contains("Sound: REACT ", output.ToString());
+			p.TapButton(UIElementType.PAUSE_BUTTON, 9);
+			p.Frames(2);
+			p.TapButton(UIElementType.PAUSE, 1);
+			output.GetStringBuilder().Clear();
+			p.Frames(80);
+		}
+		finally
+		{
+			Console.SetOut(old_out);
+		}
+		Assert.Equal(GameState.GS_LEVELS, p.game.game_state);
+		Assert.Contains("Sound: MENU ", output.ToString());
+	}
+
+	[Fact]
 	public void TheBackKeyOnTheMainMenuAsksThenQuits()
 	{
 		Play p = new Play();
