@@ -145,9 +145,22 @@ public class Host
 	}
 
 	/// <summary>
-	/// Runs one command line; false for an unknown command.
+	/// Runs one command line; false for an unknown command, or a known one whose arguments are
+	/// missing or can't be read (the game's own faults reach here wrapped by Send, and pass).
 	/// </summary>
 	public bool Command(string line)
+	{
+		try
+		{
+			return Run(line);
+		}
+		catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException || e is OverflowException)
+		{
+			return false;
+		}
+	}
+
+	private bool Run(string line)
 	{
 		string[] w = line.Trim().Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 		if (w.Length == 0)

@@ -30,6 +30,9 @@ public class StartTests
 		{
 			Assert.True(p.host.Command("frames 5"));
 			Assert.False(p.host.Command("jump 1"));
+			Assert.False(p.host.Command("tap 360"));
+			Assert.False(p.host.Command("frames x"));
+			Assert.False(p.host.Command("key Nope"));
 			Assert.True(p.host.Command("quit"));
 		}
 		finally
