@@ -97,18 +97,8 @@ public class MenuTests
 		Assert.True(p.game.more_games_new);
 		p.TapButton(UIElementType.MAIN_MENU, 2);
 		p.Frames(40);
-		StringWriter output = new StringWriter();
-		TextWriter old_out = Console.Out;
-		Console.SetOut(output);
-		try
-		{
-			p.TapButton(UIElementType.MORE_GAMES, 4);
-		}
-		finally
-		{
-			Console.SetOut(old_out);
-		}
-		Assert.Contains("OpenURL: http://play.google.com/store/apps/developer?id=ExampleStudio", output.ToString());
+		string output = Play.Output(() => p.TapButton(UIElementType.MORE_GAMES, 4));
+		Assert.Contains("OpenURL: http://play.google.com/store/apps/developer?id=ExampleStudio", output);
 		p.host.Key(KeyCode.Escape);
 		p.Frames(40);
 		Assert.Equal(GameState.GS_MAIN_MENU, p.game.game_state);
@@ -119,25 +109,13 @@ public class MenuTests
 	public void MusicFollowsTheModeAndTheScreen()
 	{
 		Play p = new Play();
-		StringWriter output = new StringWriter();
-		TextWriter old_out = Console.Out;
-		Console.SetOut(output);
-		try
-		{
-			p.StartGame(GameMode.REACT, PowerType.SCRAMBLE);
-			Assert.Contains("Sound: REACT ", output.ToString());
-			p.TapButton(UIElementType.PAUSE_BUTTON, 9);
-			p.Frames(2);
-			p.TapButton(UIElementType.PAUSE, 1);
-			output.GetStringBuilder().Clear();
-			p.Frames(80);
-		}
-		finally
-		{
-			Console.SetOut(old_out);
-		}
+		Assert.Contains("Sound: REACT ", Play.Output(() => p.StartGame(GameMode.REACT, PowerType.SCRAMBLE)));
+		p.TapButton(UIElementType.PAUSE_BUTTON, 9);
+		p.Frames(2);
+		p.TapButton(UIElementType.PAUSE, 1);
+		string output = Play.Output(() => p.Frames(80));
 		Assert.Equal(GameState.GS_LEVELS, p.game.game_state);
-		Assert.Contains("Sound: MENU ", output.ToString());
+		Assert.Contains("Sound: MENU ", output);
 	}
 
 	[Fact]

@@ -48,6 +48,25 @@ public class Play
 			(local.y / local.z / tan + 1f) * 0.5f * Screen.height);
 	}
 
+	/// <summary>
+	/// What the game prints while run runs.
+	/// </summary>
+	public static string Output(Action run)
+	{
+		StringWriter output = new StringWriter();
+		TextWriter old_out = Console.Out;
+		Console.SetOut(output);
+		try
+		{
+			run();
+		}
+		finally
+		{
+			Console.SetOut(old_out);
+		}
+		return output.ToString();
+	}
+
 	public void TapAt(Vector2 p)
 	{
 		Vector2 s = ScreenOf(p);

@@ -23,10 +23,7 @@ public class StartTests
 	public void CommandsRunFramesAndQuitSaves()
 	{
 		Play p = new Play();
-		StringWriter output = new StringWriter();
-		TextWriter old_out = Console.Out;
-		Console.SetOut(output);
-		try
+		Play.Output(() =>
 		{
 			Assert.True(p.host.Command("frames 5"));
 			Assert.False(p.host.Command("jump 1"));
@@ -34,11 +31,7 @@ public class StartTests
 			Assert.False(p.host.Command("frames x"));
 			Assert.False(p.host.Command("key Nope"));
 			Assert.True(p.host.Command("quit"));
-		}
-		finally
-		{
-			Console.SetOut(old_out);
-		}
+		});
 		Assert.Equal(5, Time.frameCount);
 		Assert.True(p.host.quit);
 		Assert.StartsWith("state GS_MAIN_MENU sub_state 1 paused False", p.host.State());
