@@ -17,6 +17,12 @@ public class StartTests
 		Assert.NotNull(p.Element(UIElementType.MAIN_MENU));
 		Assert.True(p.game.quadIndex > 50);
 		Assert.Equal(p.game.quadIndex, p.host.manager.render_layer_script[0].quadIndex);
+
+		// The grid frame's eight quads are dropped, not written past the end, in a nearly full batch.
+		p.game.StartDrawing(p.host.manager.render_layer_script[0]);
+		p.game.quadIndex = p.game.numTotalQuads - 5;
+		p.game.DrawGridFrame();
+		Assert.Equal(p.game.numTotalQuads - 5, p.game.quadIndex);
 	}
 
 	[Fact]

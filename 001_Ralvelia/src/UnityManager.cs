@@ -106,7 +106,7 @@ public class UnityManager : MonoBehaviour {
 		game.Draw();
 		
 		//Reset the renderLayer bounds to be safe
-		for (int i = 0; i < (num_render_layers-1); i++) {
+		for (int i = 0; i < num_render_layers; i++) {
 			render_layer_script[i].mesh.bounds = new Bounds(main_camera.cam_position, Vector3.one*1000);
 		}
 		

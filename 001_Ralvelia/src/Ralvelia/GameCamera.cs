@@ -44,6 +44,7 @@ namespace Ralvelia
 		public void InitializeCamera(Vector2 sc, float s)
 		{
 			screen_center = sc;
+			scale = s;
 		}
 		
 		public void Update()

@@ -2209,7 +2209,7 @@ namespace Ralvelia
 			// thickness h centred on position. Edges sample the texture's centre row or column.
 			position.x -= middle_w*0.5f;
 			position.y -= middle_h*0.5f;
-			if(quadIndex<numTotalQuads-2)
+			if(quadIndex<numTotalQuads-3)
 			{
 				//TOP PIECE
 				int i = quadIndex*4;
@@ -2315,7 +2315,7 @@ namespace Ralvelia
 			// grid frame uses a 13.2 border around 290.4 × 774.4.
 			position.x -= middle_w*0.5f;
 			position.y -= middle_h*0.5f;
-			if(quadIndex<numTotalQuads-2)
+			if(quadIndex<numTotalQuads-7)
 			{
 				//TOP LEFT
 				int i = quadIndex*4;
