@@ -61,8 +61,8 @@ public class UnityAudioLayer : MonoBehaviour {
 		sound_effects_volume[(int)SoundEffect.ui_toggle2] = 0.6f;
 		sound_effects_volume[(int)SoundEffect.ui_toggle3] = 0.6f;
 		sound_effects_volume[(int)SoundEffect.ui_touch1] = 0.6f;
-		sound_effects_volume[21] = 0.6f;
-		sound_effects_volume[22] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.ui_touch2] = 0.6f;
+		sound_effects_volume[(int)SoundEffect.unlock1] = 0.6f;
 		// Scales every entry by SOUND_VOLUME_MODIFIER, e.g. 0.6 becomes 0.48. Cues not set above
 		// stay at 0.
 		for (int i = 0; i < (int)SoundEffect.NUM_SOUNDEFFECTS; i++) {

@@ -81,7 +81,7 @@ public class UnityManager : MonoBehaviour {
 		game.InitAtlasUVs();
 		
 		//Init Render Layers
-		num_render_layers = 1;
+		num_render_layers = (int)RenderLayers.NUM_RENDER_LAYERS;
 		render_layer = new GameObject[num_render_layers];
 		render_layer_script = new UnityRenderLayer[num_render_layers];
 		for (int i = 0; i < num_render_layers; i++) {
@@ -123,11 +123,11 @@ public class UnityManager : MonoBehaviour {
 	public void OnApplicationPause(bool pause) {
 		if (game != null) {
 			if (pause) {
-				// Only opens the pause menu from live gameplay with sub_state below 7 and not
+				// Only opens the pause menu from live gameplay before GAMEOVER and not
 				// already paused. Progress is saved on every pause either way.
-				if (game.game_state == GameState.GS_GAMEPLAY && !game.paused && game.sub_state < 7) {
+				if (game.game_state == GameState.GS_GAMEPLAY && !game.paused && game.sub_state < (int)GameplayState.GAMEOVER) {
 					game.paused = true;
-					game.pause_state = 0;
+					game.pause_state = (int)PauseState.INIT;
 					game.pause_timer = 0;
 				}
 				game.SaveToDevice();

@@ -19,12 +19,12 @@ namespace Ralvelia
 		public Achievements(RGame gm)
 		{
 			game = gm;
-			achieve_names = new string[10];
-			achieve_goal	= new long[10];
-			achieve_value = new long[10];
-			achieve_complete = new bool[10];
+			achieve_names = new string[(int)AchieveType.NUM_ACHIEVEMENTS];
+			achieve_goal	= new long[(int)AchieveType.NUM_ACHIEVEMENTS];
+			achieve_value = new long[(int)AchieveType.NUM_ACHIEVEMENTS];
+			achieve_complete = new bool[(int)AchieveType.NUM_ACHIEVEMENTS];
 			
-			for(int i=0;i<10;i++)
+			for(int i=0;i<(int)AchieveType.NUM_ACHIEVEMENTS;i++)
 			{
 				achieve_value[i]	= 0;
 				achieve_complete[i] = false;
@@ -33,44 +33,44 @@ namespace Ralvelia
 			//High Scores
 			int a;
 			
-			a = 9;
+			a = (int)AchieveType.C_100000;
 			achieve_goal[a] = 100000;
 			achieve_names[a] = "GET " + achieve_goal[a].ToString() + "$";
 			
-			a = 2;
+			a = (int)AchieveType.COMBO_30;
 			achieve_goal[a] = 100;
 			achieve_names[a] = "30+ COMBO " + achieve_goal[a].ToString() + "*";
 			
-			a = 3;
+			a = (int)AchieveType.COMBO_40;
 			achieve_goal[a] = 10;
 			achieve_names[a] = "40+ COMBO " + achieve_goal[a].ToString() + "*";
 
-			a = 4;
+			a = (int)AchieveType.COMBO_50;
 			achieve_goal[a] = 1;
 			achieve_names[a] = "50+ COMBO " + achieve_goal[a].ToString() + "*";
 			
-			a = 8;
+			a = (int)AchieveType.CRUSH_150;
 			achieve_goal[a] = 15000;
 			// Goal is divided by 100 for display, so 15000 shows as "150.00".
 			achieve_names[a] = "CRUSH - " + (achieve_goal[a]/100).ToString() + ".00";
 			
-			a = 6;
+			a = (int)AchieveType.REACT_150;
 			achieve_goal[a] = 15000;
 			achieve_names[a] = "REACT - " + (achieve_goal[a]/100).ToString() + ".00";			
 			
-			a = 7;
+			a = (int)AchieveType.CRUSH_15000;
 			achieve_goal[a] = 15000;
 			achieve_names[a] = "CRUSH - " + achieve_goal[a].ToString();
 			
-			a = 5;
+			a = (int)AchieveType.THINK_15000;
 			achieve_goal[a] = 15000;
 			achieve_names[a] = "THINK - " + achieve_goal[a].ToString();
 			
-			a = 1;
+			a = (int)AchieveType.MODES_20_EACH;
 			achieve_goal[a] = 3;
 			achieve_names[a] = "EVERY MODE 20*";
 			
-			a = 0;
+			a = (int)AchieveType.POWERS_5_EACH;
 			achieve_goal[a] = 6;
 			achieve_names[a] = "EVERY POWER 5*";
 		}
@@ -78,7 +78,7 @@ namespace Ralvelia
 		public int GetAchievementCount()
 		{
 			int cnt = 0;
-			for(int i=0; i<10; i++)
+			for(int i=0; i<(int)AchieveType.NUM_ACHIEVEMENTS; i++)
 			{
 				if(achieve_complete[i])
 					cnt++;

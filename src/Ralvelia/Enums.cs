@@ -117,10 +117,10 @@ namespace Ralvelia
 		REACT_150,
 		CRUSH_15000,
 		CRUSH_150,
+		C_100000,
 		/// <summary>
 		/// The final member is a count, not an achievement; add new ones above it.
 		/// </summary>
-		C_100000,
 		NUM_ACHIEVEMENTS
 	}
 

@@ -343,11 +343,11 @@ namespace Ralvelia
 			game.game_actions++;
 			game.AddBig(connect_count);
 			if(connect_count>=30)
-				game.achievements.AchieveAdd(2);
+				game.achievements.AchieveAdd((int)AchieveType.COMBO_30);
 			if(connect_count>=40)
-				game.achievements.AchieveAdd(3);
+				game.achievements.AchieveAdd((int)AchieveType.COMBO_40);
 			if(connect_count>=50)
-				game.achievements.AchieveAdd(4);
+				game.achievements.AchieveAdd((int)AchieveType.COMBO_50);
 			// The selection ends, but connect_count and connect_score stay until the next pick:
 			// GameplayUpdate sets the combo's volume from connect_count after this returns.
 			ClearMarks();
@@ -534,8 +534,8 @@ namespace Ralvelia
 			{
 				Vector2 pos = CellPos(c);
 				Color clr = (c.type==CellType.RAINBOW ? game.C_ui_bg3 : game.C_b0[c.c_idx]);
-				game.particle_fg.CreateSimpleDown(pos,46,RGame.GRID_SZD,-0.3f,clr,1f,UnityEngine.Random.Range(RGame.CS,1f),UnityEngine.Random.Range(-0.2f,-0.6f));
-				game.particle_fg.CreateSimpleDown(pos,53,RGame.GRID_SZD*RGame.CS,-0.2f,clr,1f,UnityEngine.Random.Range(RGame.CS,1f),UnityEngine.Random.Range(-0.4f,-0.9f));
+				game.particle_fg.CreateSimpleDown(pos,(int)AtlasIndex.BOX_CORNER2,RGame.GRID_SZD,-0.3f,clr,1f,UnityEngine.Random.Range(RGame.CS,1f),UnityEngine.Random.Range(-0.2f,-0.6f));
+				game.particle_fg.CreateSimpleDown(pos,(int)AtlasIndex.BOX1,RGame.GRID_SZD*RGame.CS,-0.2f,clr,1f,UnityEngine.Random.Range(RGame.CS,1f),UnityEngine.Random.Range(-0.4f,-0.9f));
 			}
 			EmptyCell(c);
 		}

@@ -355,7 +355,7 @@ namespace Ralvelia
 		/// <summary>
 		/// One entry per grid column, read by DrawGridColumn.
 		/// </summary>
-		public float[] row_danger  = new float[7];
+		public float[] row_danger  = new float[Grid.COLS];
 
 		public int grid_connect = 0;
 		public int grid_score   = 0;
@@ -393,7 +393,7 @@ namespace Ralvelia
 			particle_fg = new ParticleManager(this);
 			camera = new GameCamera(this);
 			grid = new Grid(this);
-			ui_manager = new UIManager[3];
+			ui_manager = new UIManager[(int)UILayer.NUM_UILAYERS];
 
 			for(int i=0;i<(int)UILayer.NUM_UILAYERS;i++)
 			{
@@ -742,7 +742,7 @@ namespace Ralvelia
 		}
 		public void InitDrawing()
 		{
-			url = new UnityRenderLayer[1];
+			url = new UnityRenderLayer[(int)RenderLayers.NUM_RENDER_LAYERS];
 			for (int layer = 0; layer < (int)RenderLayers.NUM_RENDER_LAYERS; layer++) 
 			{
 				url[layer] = game_manager.render_layer_script[layer];
@@ -771,18 +771,18 @@ namespace Ralvelia
 			if(game_manager.iphone5==true)
 			{
 				// Two mirrored side gradients, 2, 3 or 2.5 cells wide depending on device class.
-				DrawQuadUIRotated(Vector2.right*242,GRID_SZ*20f,GRID_SZ*2f,DEGREES_90,C_bg_grad,1f,77);
-				DrawQuadUIRotated(Vector2.right*-242,GRID_SZ*20f,GRID_SZ*2f,DEGREES_270,C_bg_grad,1f,77);
+				DrawQuadUIRotated(Vector2.right*242,GRID_SZ*20f,GRID_SZ*2f,DEGREES_90,C_bg_grad,1f,(int)AtlasIndex.GRAD2);
+				DrawQuadUIRotated(Vector2.right*-242,GRID_SZ*20f,GRID_SZ*2f,DEGREES_270,C_bg_grad,1f,(int)AtlasIndex.GRAD2);
 			}
 			else if(game_manager.ipad==true)
 			{
-				DrawQuadUIRotated(Vector2.right*286,GRID_SZ*20f,GRID_SZ*3f,DEGREES_90,C_bg_grad,1f,77);
-				DrawQuadUIRotated(Vector2.right*-286,GRID_SZ*20f,GRID_SZ*3f,DEGREES_270,C_bg_grad,1f,77);
+				DrawQuadUIRotated(Vector2.right*286,GRID_SZ*20f,GRID_SZ*3f,DEGREES_90,C_bg_grad,1f,(int)AtlasIndex.GRAD2);
+				DrawQuadUIRotated(Vector2.right*-286,GRID_SZ*20f,GRID_SZ*3f,DEGREES_270,C_bg_grad,1f,(int)AtlasIndex.GRAD2);
 			}
 			else
 			{
-				DrawQuadUIRotated(Vector2.right*264,GRID_SZ*20f,GRID_SZ*2.5f,DEGREES_90,C_bg_grad,1f,77);
-				DrawQuadUIRotated(Vector2.right*-264,GRID_SZ*20f,GRID_SZ*2.5f,DEGREES_270,C_bg_grad,1f,77);
+				DrawQuadUIRotated(Vector2.right*264,GRID_SZ*20f,GRID_SZ*2.5f,DEGREES_90,C_bg_grad,1f,(int)AtlasIndex.GRAD2);
+				DrawQuadUIRotated(Vector2.right*-264,GRID_SZ*20f,GRID_SZ*2.5f,DEGREES_270,C_bg_grad,1f,(int)AtlasIndex.GRAD2);
 			}
 
 
@@ -831,8 +831,8 @@ namespace Ralvelia
 		{
 			int preidx = quadIndex;
 			// The XP readout fades in over 0.5 s when paused, off the gameplay screen, or from
-			// gameplay sub_state 9 up, and fades out otherwise.
-			if(paused==true || game_state!=GameState.GS_GAMEPLAY || sub_state>=9 )
+			// gameplay BONUS on, and fades out otherwise.
+			if(paused==true || game_state!=GameState.GS_GAMEPLAY || sub_state>=(int)GameplayState.BONUS )
 			{
 				xp_fade = Mathf.Min(1f,xp_fade + FRAMETIME_ACTUAL/FADE_TIME);
 			}
@@ -845,7 +845,7 @@ namespace Ralvelia
 				Vector2 pos = Vector2.up*GRID_SZ*8.5f;
 				Color c = C_ui_fg2;
 				c.a = xp_fade;
-				DrawQuadBarHorizontal(pos,13.200001f,13.200001f,6f*GRID_SZ,c,49);
+				DrawQuadBarHorizontal(pos,13.200001f,13.200001f,6f*GRID_SZ,c,(int)AtlasIndex.BOX_OUTLINE1);
 
 				c = C_ui_hi1;
 				c.a = xp_fade;
@@ -890,14 +890,14 @@ namespace Ralvelia
 			float sz = 18f;
 			Vector2 posd;
 
-			for(int j=0;j<7;j++)
+			for(int j=0;j<Grid.COLS;j++)
 			{
-				for(int i=0;i<18;i++)
+				for(int i=0;i<Grid.ROWS;i++)
 				{
 					posd.x = pos.x + GRID_SZ*j;
 					posd.y = pos.y + GRID_SZ*i;
 
-					DrawQuadUI(posd,sz,sz,C_ui_fg3,0.2f,50);
+					DrawQuadUI(posd,sz,sz,C_ui_fg3,0.2f,(int)AtlasIndex.BOX_OUTLINE2);
 				}
 			}
 		}
@@ -912,7 +912,7 @@ namespace Ralvelia
 			// The whole stack is raised by grid.growth cells.
 			pos.y += GRID_SZ*grid.growth;
 
-			for(int i=0;i<7;i++)
+			for(int i=0;i<Grid.COLS;i++)
 			{
 				DrawGridColumnShadow(i,pos);
 			}
@@ -927,15 +927,15 @@ namespace Ralvelia
 
 			// The centre pass runs last, so overlay_row/overlay_col end up naming the real column
 			// even when a wrapped copy also reported the selected cell.
-			for(int i=0;i<7;i++)
+			for(int i=0;i<Grid.COLS;i++)
 			{
 				DrawGridColumn(i,pos);
 			}
 
 			pos.y = -9.55f*GRID_SZ;
 			pos.x = 0f;
-			DrawQuadBarHorizontal(pos,21.119999f,21.119999f,8f*GRID_SZ,C_ui_bg0,46);
-			DrawQuadBarHorizontal(pos,22f,22f,8f*GRID_SZ,C_ui_hi3,50);
+			DrawQuadBarHorizontal(pos,21.119999f,21.119999f,8f*GRID_SZ,C_ui_bg0,(int)AtlasIndex.BOX_CORNER2);
+			DrawQuadBarHorizontal(pos,22f,22f,8f*GRID_SZ,C_ui_hi3,(int)AtlasIndex.BOX_OUTLINE2);
 
 			// The select sound plays only when the selected cell changes. It is loud when the new
 			// cell's colour differs from the last one heard (or after a gap with nothing selected)
@@ -971,7 +971,7 @@ namespace Ralvelia
 				c = C_ui_bg3;
 			}
 			// The frame brightens while the player can pick (READY_2).
-			DrawFrame(Vector2.zero,13.200001f,290.4f,774.4f,c,72);
+			DrawFrame(Vector2.zero,13.200001f,290.4f,774.4f,c,(int)AtlasIndex.RING2);
 		}
 		public void DrawGridColumnShadow(int i,Vector2 center)
 		{
@@ -982,7 +982,7 @@ namespace Ralvelia
 			// Shadows are drawn beneath every block, shifted 1 px by shdw_pos, and only for normal
 			// and rainbow cells.
 			float sz = 26f;
-			for(int j=0;j<18;j++)
+			for(int j=0;j<Grid.ROWS;j++)
 			{
 				c = grid.cells[i,j];
 				pos.y = center.y + GRID_SZ*j + shdw_pos.y;
@@ -990,7 +990,7 @@ namespace Ralvelia
 				{
 				case CellType.NORMAL:
 				case CellType.RAINBOW:
-					DrawQuadUI(pos,sz,sz,C_shadow,C_shadow.a+0.1f,62);
+					DrawQuadUI(pos,sz,sz,C_shadow,C_shadow.a+0.1f,(int)AtlasIndex.GLOW2);
 					break;
 				}
 			}
@@ -1009,7 +1009,7 @@ namespace Ralvelia
 			// and it pulses with pulse_out in 0..1.
 			float fwobble = row_danger[i] * 1.25f * pulse_out;
 
-			for(int j=0;j<18;j++)
+			for(int j=0;j<Grid.ROWS;j++)
 			{
 				c = grid.cells[i,j];
 
@@ -1023,13 +1023,13 @@ namespace Ralvelia
 					// wobble the outer half-size is 21.25.
 					sz = (1f + Mathfx.Sinerp(0f,0.15f,c.anim_amt2))*GRID_SZD + fwobble;
 					color = Color.Lerp(C_b0[c.c_idx],C_b1[c.c_idx],Mathfx.Sinerp(0f,1f,c.anim_amt2));
-					DrawQuadUI(pos,sz,sz,color,1f,46);
+					DrawQuadUI(pos,sz,sz,color,1f,(int)AtlasIndex.BOX_CORNER2);
 
 					// The inner face subtracts the wobble twice, so it shrinks while the outer
 					// grows. In the same example the inner half-size is (21.25 - 2.5) × 0.8 = 15.
 					sz-=fwobble*2f;
 					color = Color.Lerp(C_b1[c.c_idx],C_b0[c.c_idx],Mathfx.Sinerp(0f,1f,c.anim_amt1));
-					DrawQuadUI(pos,sz*CS,sz*CS,color,1f,54);
+					DrawQuadUI(pos,sz*CS,sz*CS,color,1f,(int)AtlasIndex.BOX2);
 					if (debug_draw) 
 						DrawMonoString(c.col.ToString()+"-"+c.row.ToString(),pos,0.25f,C_white,StringOffset.CENTER);
 					break;
@@ -1043,7 +1043,7 @@ namespace Ralvelia
 					float i_partial = 0.1f * (col_idx%10);
 					sz = (1f + Mathfx.Sinerp(0f,0.15f,c.anim_amt1))*GRID_SZD + fwobble;
 					color = Color.Lerp(C_ui_bg3,C_ui_bg2,Mathfx.Sinerp(0f,1f,c.anim_amt2));
-					DrawQuadUI(pos,sz,sz,color,1f,46);
+					DrawQuadUI(pos,sz,sz,color,1f,(int)AtlasIndex.BOX_CORNER2);
 					
 					// i0 is advanced before use, so the first box takes the colour after the tens
 					// digit.
@@ -1051,7 +1051,7 @@ namespace Ralvelia
 					{
 						i0 = (i0+1)%4;
 						color = Color.Lerp(C_rainbow[i0],C_rainbow[(i0+1)%4],i_partial);
-						DrawQuadUI(pos+box_pos[k],8.4f,8.4f,color,1f,53);
+						DrawQuadUI(pos+box_pos[k],8.4f,8.4f,color,1f,(int)AtlasIndex.BOX1);
 					}
 					if (debug_draw) 
 						DrawMonoString(c.col.ToString()+"-"+c.row.ToString(),pos,0.25f,C_white,StringOffset.CENTER);
@@ -1103,8 +1103,8 @@ namespace Ralvelia
 
 				// When the overlay option is 0, O_ZOOM is 0, so every magnifier quad collapses to
 				// zero size and only the combo counter below remains visible.
-				DrawQuadUI(pos,GRID_SZ*O_ZOOM*2f,GRID_SZ*O_ZOOM*2f,C_ui_bg0,0.9f,62);
-				DrawQuadUI(pos,24f*O_ZOOM,24f*O_ZOOM,C_ui_hi4,CS,51);
+				DrawQuadUI(pos,GRID_SZ*O_ZOOM*2f,GRID_SZ*O_ZOOM*2f,C_ui_bg0,0.9f,(int)AtlasIndex.GLOW2);
+				DrawQuadUI(pos,24f*O_ZOOM,24f*O_ZOOM,C_ui_hi4,CS,(int)AtlasIndex.BOX_OUTLINE3);
 				Vector2 posd;
 				float fd = 1f;
 				for(int i=-1;i<2;i++)
@@ -1113,9 +1113,9 @@ namespace Ralvelia
 					{
 						// Rows outside 0..17 are skipped, while columns wrap around the 7-wide
 						// grid.
-						if(overlay_row+j>=0 && overlay_row+j<18)
+						if(overlay_row+j>=0 && overlay_row+j<Grid.ROWS)
 						{
-							slct=grid.cells[(overlay_col+i+7)%7,overlay_row+j];
+							slct=grid.cells[(overlay_col+i+Grid.COLS)%Grid.COLS,overlay_row+j];
 							posd.x = pos.x + i*(GRID_SZ*O_ZOOM);
 							posd.y = pos.y + j*(GRID_SZ*O_ZOOM);
 							// Neighbour opacity is 0.9 at the centre, 0.7 for edge neighbours and
@@ -1156,7 +1156,7 @@ namespace Ralvelia
 			Color cc = overlay_clr;
 			cc.a = 0.8f*fade;
 
-			DrawQuadBarHorizontal(pos,FONT_SCALE,FONT_SCALE,GRID_SZ,cc,46);
+			DrawQuadBarHorizontal(pos,FONT_SCALE,FONT_SCALE,GRID_SZ,cc,(int)AtlasIndex.BOX_CORNER2);
 			if(grid_score>0)
 			{
 				c2.a = 1f*fade;
@@ -1164,7 +1164,7 @@ namespace Ralvelia
 			}
 			cc.a = 1f*fade;
 
-			DrawQuadBarHorizontal(pos,18.48f,18.48f,GRID_SZ,c2,50);
+			DrawQuadBarHorizontal(pos,18.48f,18.48f,GRID_SZ,c2,(int)AtlasIndex.BOX_OUTLINE2);
 
 			DrawMonoString(grid_connect.ToString(),pos,0.9f,c2,StringOffset.CENTER);
 
@@ -1192,10 +1192,10 @@ namespace Ralvelia
 			switch(c.type)
 			{
 			case CellType.NORMAL:
-				DrawQuadUI(pos,GRID_SZD*O_ZOOM,GRID_SZD*O_ZOOM,C_b1[c.c_idx],fade,50);
+				DrawQuadUI(pos,GRID_SZD*O_ZOOM,GRID_SZD*O_ZOOM,C_b1[c.c_idx],fade,(int)AtlasIndex.BOX_OUTLINE2);
 				if(c.connected==true)
 				{
-					DrawQuadUI(pos,GRID_SZD*O_ZOOM*0.725f,GRID_SZD*O_ZOOM*0.725f,C_b1[c.c_idx],fade,54);
+					DrawQuadUI(pos,GRID_SZD*O_ZOOM*0.725f,GRID_SZD*O_ZOOM*0.725f,C_b1[c.c_idx],fade,(int)AtlasIndex.BOX2);
 				}
 				break;
 			case CellType.RAINBOW:
@@ -1207,14 +1207,14 @@ namespace Ralvelia
 
 				if(c.connected==true)
 				{
-					DrawQuadUI(pos,GRID_SZD*O_ZOOM,GRID_SZD*O_ZOOM,C_ui_bg3,fade,50);
+					DrawQuadUI(pos,GRID_SZD*O_ZOOM,GRID_SZD*O_ZOOM,C_ui_bg3,fade,(int)AtlasIndex.BOX_OUTLINE2);
 				}
 
 				for(int k=0;k<4;k++)
 				{
 					i0 = (i0+1)%4;
 					color = Color.Lerp(C_rainbow[i0],C_rainbow[(i0+1)%4],i_partial);
-					DrawQuadUI(pos + box_pos[k]*O_ZOOM,GRID_SZD*O_ZOOM*0.4f,GRID_SZD*O_ZOOM*0.4f,color,fade,49);
+					DrawQuadUI(pos + box_pos[k]*O_ZOOM,GRID_SZD*O_ZOOM*0.4f,GRID_SZD*O_ZOOM*0.4f,color,fade,(int)AtlasIndex.BOX_OUTLINE1);
 				}
 				break;
 			}
@@ -2663,26 +2663,25 @@ namespace Ralvelia
 		//***************************************************************
 		public int GetTexFromChar(char c,bool outline=false)
 		{
-			int ci = 0;
 			// Digits map to atlas entries 0–9 and capitals to 18–43. Lowercase letters and
 			// anything not listed return -1 and show as gaps.
 			if(c >= 'A' && c <= 'Z')
-				return ci + (c-'A') + 18;
+				return (int)AtlasIndex.F1_A + (c-'A');
 			if(c >= '0' && c <= '9')
-				return ci + (c-'0');
+				return (int)AtlasIndex.F1_0 + (c-'0');
 
 			switch(c)
 			{
-			case '[': return ci + 10;
-			case ']': return ci + 11;
-			case '-': return ci + 12;
-			case '.': return ci + 13;
-			case ',': return ci + 17;
-			case '/': return ci + 15;
-			case '$': return ci + 16;
-			case '+': return ci + 44;
-			case '*': return ci + 81;
-			case '?': return ci + 14;
+			case '[': return (int)AtlasIndex.F1_B_LEFT;
+			case ']': return (int)AtlasIndex.F1_B_RIGHT;
+			case '-': return (int)AtlasIndex.F1_DASH;
+			case '.': return (int)AtlasIndex.F1_DOT;
+			case ',': return (int)AtlasIndex.F1_COMMA;
+			case '/': return (int)AtlasIndex.F1_SLASH;
+			case '$': return (int)AtlasIndex.F1_CP;
+			case '+': return (int)AtlasIndex.F1_PLUS;
+			case '*': return (int)AtlasIndex.F1_MULT;
+			case '?': return (int)AtlasIndex.F1_QUESTION;
 			}
 
 			return -1;
@@ -2941,7 +2940,7 @@ namespace Ralvelia
 			int old_xp = game_xp;
 			game_xp += xp;
 			UnlockMessage(old_xp,game_xp);
-			achievements.AchieveMax(9,game_xp);
+			achievements.AchieveMax((int)AchieveType.C_100000,game_xp);
 
 		}
 		//**************************************************************
@@ -2953,12 +2952,12 @@ namespace Ralvelia
 			// 5-second slot.
 			AddXP(GOAL_XP);
 			Debug.Log("ACHIEVEMENT COMPLETE");
-			int i = ui_manager[2].CreateUIElement(Vector2.zero,8000,UIElementType.POPUP_GOAL,s);
-			ui_manager[2].ui_element[i].death_timer = 5f;
+			int i = ui_manager[(int)UILayer.TOP].CreateUIElement(Vector2.zero,8000,UIElementType.POPUP_GOAL,s);
+			ui_manager[(int)UILayer.TOP].ui_element[i].death_timer = 5f;
 			// Popups are staggered by the current backlog, which Update drains by real time. Three
 			// achievements at once appear at 0, 5 and 10 s.
-			ui_manager[2].ui_element[i].anim_state3 = achieve_timer;
-			ui_manager[2].ui_element[i].flash = true;
+			ui_manager[(int)UILayer.TOP].ui_element[i].anim_state3 = achieve_timer;
+			ui_manager[(int)UILayer.TOP].ui_element[i].flash = true;
 			achieve_timer+=5f;
 		}
 		public void UnlockMessage(int old_xp,int new_xp)
@@ -2988,18 +2987,18 @@ namespace Ralvelia
 
 			if(power_unlocked < 6 && power_unlocked > -1)
 			{
-				i = ui_manager[2].CreateUIElement(Vector2.zero,8000,UIElementType.POPUP_UNLOCK,"POWER UNLOCKED",GetPowerName(power_unlocked));
-				ui_manager[2].ui_element[i].death_timer = 5f;
-				ui_manager[2].ui_element[i].anim_state3 = achieve_timer;
-				ui_manager[2].ui_element[i].flash = true;
+				i = ui_manager[(int)UILayer.TOP].CreateUIElement(Vector2.zero,8000,UIElementType.POPUP_UNLOCK,"POWER UNLOCKED",GetPowerName(power_unlocked));
+				ui_manager[(int)UILayer.TOP].ui_element[i].death_timer = 5f;
+				ui_manager[(int)UILayer.TOP].ui_element[i].anim_state3 = achieve_timer;
+				ui_manager[(int)UILayer.TOP].ui_element[i].flash = true;
 				achieve_timer+=5f;
 			}
 			else if(power_unlocked == 6)
 			{
-				i = ui_manager[2].CreateUIElement(Vector2.zero,8000,UIElementType.POPUP_UNLOCK,"MODE UNLOCKED","CRUSH");
-				ui_manager[2].ui_element[i].death_timer = 5f;
-				ui_manager[2].ui_element[i].anim_state3 = achieve_timer;
-				ui_manager[2].ui_element[i].flash = true;
+				i = ui_manager[(int)UILayer.TOP].CreateUIElement(Vector2.zero,8000,UIElementType.POPUP_UNLOCK,"MODE UNLOCKED","CRUSH");
+				ui_manager[(int)UILayer.TOP].ui_element[i].death_timer = 5f;
+				ui_manager[(int)UILayer.TOP].ui_element[i].anim_state3 = achieve_timer;
+				ui_manager[(int)UILayer.TOP].ui_element[i].flash = true;
 				achieve_timer+=5f;
 			}
 		}
@@ -3178,12 +3177,12 @@ namespace Ralvelia
 			// is CHOP_COUNT_MAX calls of DestroyTop(1).
 			switch(p)
 			{
-			case 1: return "SLOW";
-			case 3: return "SOLO";
-			case 0: return "REMIX";
-			case 5: return "DUET";
-			case 4: return "BLAST";
-			case 2: return "CHOP";
+			case (int)PowerType.SLOW: return "SLOW";
+			case (int)PowerType.DESOLO: return "SOLO";
+			case (int)PowerType.SCRAMBLE: return "REMIX";
+			case (int)PowerType.DESATURATE: return "DUET";
+			case (int)PowerType.COLOR_BLAST: return "BLAST";
+			case (int)PowerType.CHOPPER: return "CHOP";
 			}
 			return "ERROR";
 		}
@@ -3191,9 +3190,9 @@ namespace Ralvelia
 		{
 			switch(idx)
 			{
-			case 0: return "THINK";
-			case 1: return "REACT";
-			case 2: return "CRUSH";
+			case (int)GameMode.THINK: return "THINK";
+			case (int)GameMode.REACT: return "REACT";
+			case (int)GameMode.CRUSH: return "CRUSH";
 			}
 			return "ERROR";
 		}
@@ -3411,7 +3410,7 @@ namespace Ralvelia
 		{
 			state_timer = 0f;
 
-			sub_state = 0;
+			sub_state = (int)MenuState.INIT;
 
 
 			camera.InitializeCamera(SCREEN_CENTER,1f);
@@ -3559,7 +3558,7 @@ namespace Ralvelia
 			{
 			case (int)MenuState.INIT:
 				ResetInput();
-				ui_manager[2].CreateUIElement(center,4000,UIElementType.MAIN_MENU);
+				ui_manager[(int)UILayer.TOP].CreateUIElement(center,4000,UIElementType.MAIN_MENU);
 				sub_state = (int)MenuState.MAIN;
 				state_timer = 0f;
 				menu_selection = -1;
@@ -3575,25 +3574,25 @@ namespace Ralvelia
 						// switching screens.
 						sub_state = (int)MenuState.PLAY_LEVELS;
 						state_timer = 0f;
-						ui_manager[2].DestroyAll();
+						ui_manager[(int)UILayer.TOP].DestroyAll();
 						audio.PlayCue((int)SoundCue.CONFIRM);
 						break;
 					case 1:
 						sub_state = (int)MenuState.OPTIONS;
 						state_timer = 0f;
-						ui_manager[2].DestroyAll();
+						ui_manager[(int)UILayer.TOP].DestroyAll();
 						audio.PlayCue((int)SoundCue.CONFIRM);
 						break;
 					case 2:
 						sub_state = (int)MenuState.MORE_GAMES;
 						state_timer = 0f;
-						ui_manager[2].DestroyAll();
+						ui_manager[(int)UILayer.TOP].DestroyAll();
 						audio.PlayCue((int)SoundCue.CONFIRM);
 						break;
 					case 3:
 						sub_state = (int)MenuState.HIGH_SCORES;
 						state_timer = 0f;
-						ui_manager[2].DestroyAll();
+						ui_manager[(int)UILayer.TOP].DestroyAll();
 						audio.PlayCue((int)SoundCue.CONFIRM);
 						break;
 					case 9:
@@ -3657,7 +3656,7 @@ namespace Ralvelia
 						break;
 					case 0:
 						sub_state = (int)MenuState.QUIT_OUT;
-						ui_manager[2].DestroyAll();
+						ui_manager[(int)UILayer.TOP].DestroyAll();
 						SaveToDevice();
 						Application.Quit();
 						audio.PlayCue((int)SoundCue.BACK);
@@ -3699,7 +3698,7 @@ namespace Ralvelia
 			{
 			case (int)OptionState.INIT:
 				ResetInput();
-				ui_manager[2].CreateUIElement(center,4000,UIElementType.OPTIONS);
+				ui_manager[(int)UILayer.TOP].CreateUIElement(center,4000,UIElementType.OPTIONS);
 				sub_state = (int)OptionState.MENU;
 				state_timer = 0f;
 				menu_selection = -1;
@@ -3762,7 +3761,7 @@ namespace Ralvelia
 					case 9:
 						sub_state = (int)OptionState.TRANSITION;
 						state_timer = 0f;
-						ui_manager[2].DestroyAll();
+						ui_manager[(int)UILayer.TOP].DestroyAll();
 						audio.PlayCue((int)SoundCue.BACK);
 						break;
 					}
@@ -3857,8 +3856,8 @@ namespace Ralvelia
 		{
 			switch(game_mode)
 			{
-				case 1: return "REACT_TIME_C";
-				case 2: return "CRUSH_BLOCKS_C";
+				case (int)GameMode.REACT: return "REACT_TIME_C";
+				case (int)GameMode.CRUSH: return "CRUSH_BLOCKS_C";
 				default: return "THINK_BLOCKS_C";
 			}
 		}
@@ -3875,7 +3874,7 @@ namespace Ralvelia
 			case (int)LevelsState.INIT:
 				ResetInput();
 				
-				ui_manager[2].CreateUIElement(center,4000,UIElementType.LEVELS);
+				ui_manager[(int)UILayer.TOP].CreateUIElement(center,4000,UIElementType.LEVELS);
 				sub_state = (int)LevelsState.MENU;
 				state_timer = 0f;
 				menu_selection = -1;
@@ -3908,13 +3907,13 @@ namespace Ralvelia
 					case 8:
 						sub_state = (int)LevelsState.PLAY_POWER_CHOSE;
 						state_timer = 0f;
-						ui_manager[2].DestroyAll();
+						ui_manager[(int)UILayer.TOP].DestroyAll();
 						audio.PlayCue((int)SoundCue.CONFIRM);
 						break;
 					case 9:
 						sub_state = (int)LevelsState.TRANSITION;
 						state_timer = 0f;
-						ui_manager[2].DestroyAll();
+						ui_manager[(int)UILayer.TOP].DestroyAll();
 						audio.PlayCue((int)SoundCue.BACK);
 						break;
 					}
@@ -3969,7 +3968,7 @@ namespace Ralvelia
 			{
 			case (int)PowerState.INIT:
 				ResetInput();
-				ui_manager[2].CreateUIElement(center,4000,UIElementType.POWER_PICK);
+				ui_manager[(int)UILayer.TOP].CreateUIElement(center,4000,UIElementType.POWER_PICK);
 				sub_state = (int)PowerState.MENU;
 				state_timer = 0f;
 				menu_selection = -1;
@@ -3991,7 +3990,7 @@ namespace Ralvelia
 					case 8:
 						sub_state = (int)PowerState.PLAY;
 						state_timer = 0f;
-						ui_manager[2].DestroyAll();
+						ui_manager[(int)UILayer.TOP].DestroyAll();
 						audio.PlayCue((int)SoundCue.CONFIRM);
 						// Music fades during the half-second transition, and gameplay INIT then
 						// starts the mode's track.
@@ -4000,7 +3999,7 @@ namespace Ralvelia
 					case 9:
 						sub_state = (int)PowerState.TRANSITION;
 						state_timer = 0f;
-						ui_manager[2].DestroyAll();
+						ui_manager[(int)UILayer.TOP].DestroyAll();
 						audio.PlayCue((int)SoundCue.BACK);
 						break;
 					}
@@ -4038,7 +4037,7 @@ namespace Ralvelia
 			{
 			case (int)MoreGamesState.INIT:
 				ResetInput();
-				ui_manager[2].CreateUIElement(center,4000,UIElementType.MORE_GAMES);
+				ui_manager[(int)UILayer.TOP].CreateUIElement(center,4000,UIElementType.MORE_GAMES);
 				sub_state = (int)MoreGamesState.MENU;
 				state_timer = 0f;
 				menu_selection = -1;
@@ -4080,7 +4079,7 @@ namespace Ralvelia
 					case 9:
 						sub_state = (int)MoreGamesState.TRANSITION;
 						state_timer = 0f;
-						ui_manager[2].DestroyAll();
+						ui_manager[(int)UILayer.TOP].DestroyAll();
 						audio.PlayCue((int)SoundCue.BACK);
 						break;
 					}
@@ -4113,7 +4112,7 @@ namespace Ralvelia
 			case (int)StatsState.INIT:
 				ResetInput();
 				
-				ui_manager[2].CreateUIElement(center,4000,UIElementType.STATS);
+				ui_manager[(int)UILayer.TOP].CreateUIElement(center,4000,UIElementType.STATS);
 				sub_state = (int)StatsState.MENU;
 				state_timer = 0f;
 				menu_selection = -1;
@@ -4126,7 +4125,7 @@ namespace Ralvelia
 					case 9:
 						sub_state = (int)StatsState.TRANSITION;
 						state_timer = 0f;
-						ui_manager[2].DestroyAll();
+						ui_manager[(int)UILayer.TOP].DestroyAll();
 						audio.PlayCue((int)SoundCue.BACK);
 						break;
 					}
@@ -4149,9 +4148,9 @@ namespace Ralvelia
 			// Make sure to update all menu elements
 			camera.Update();
 
-			ui_manager[0].Update(true);
-			ui_manager[1].Update(true);
-			ui_manager[2].Update(true);
+			ui_manager[(int)UILayer.BACK].Update(true);
+			ui_manager[(int)UILayer.FRONT].Update(true);
+			ui_manager[(int)UILayer.TOP].Update(true);
 			BackgroundUpdate ();
 		}
 		public void DestroyAllUI()
@@ -4172,10 +4171,10 @@ namespace Ralvelia
 					// INIT runs on every start or replay. It resets per-game counters and growth,
 					// and copies the mode's acceleration limits into the grid before grid.Start.
 					ResetInput();
-					ui_manager[0].CreateUIElement(Vector2.zero,4000,UIElementType.GRID_STATS);
-					ui_manager[0].CreateUIElement(Vector2.zero,4500,UIElementType.POWERS);
-					ui_manager[1].CreateUIElement(Vector2.zero,1000,UIElementType.POPUP_DANGER);
-					ui_manager[1].CreateUIElement(Vector2.zero,4000,UIElementType.PAUSE_BUTTON);
+					ui_manager[(int)UILayer.BACK].CreateUIElement(Vector2.zero,4000,UIElementType.GRID_STATS);
+					ui_manager[(int)UILayer.BACK].CreateUIElement(Vector2.zero,4500,UIElementType.POWERS);
+					ui_manager[(int)UILayer.FRONT].CreateUIElement(Vector2.zero,1000,UIElementType.POPUP_DANGER);
+					ui_manager[(int)UILayer.FRONT].CreateUIElement(Vector2.zero,4000,UIElementType.PAUSE_BUTTON);
 					NEXT_GROWTH = mode_growth_min[game_mode];
 					growth_remaining = 0f;
 					grid.ACCEL_DEFAULT = mode_accel_min[game_mode];
@@ -4210,7 +4209,7 @@ namespace Ralvelia
 						intro_slide = 0f;
 						state_timer = 0f;
 						sub_state = (int)GameplayState.READY_2;
-						ui_manager[1].CreateUIElement(Vector2.up*GRID_SZ*4.5f,5000,UIElementType.POPUP_MODE_START);
+						ui_manager[(int)UILayer.FRONT].CreateUIElement(Vector2.up*GRID_SZ*4.5f,5000,UIElementType.POPUP_MODE_START);
 					}
 					break;
 				case (int)GameplayState.READY_2:
@@ -4261,7 +4260,7 @@ namespace Ralvelia
 										if(power_destroyed==false)
 										{
 											audio.PlayCue((int)SoundCue.POWER_READY);
-											ui_manager[1].CreateUIElement(Vector2.up*GRID_SZ*4.5f,5000,UIElementType.POPUP_POWER_READY);
+											ui_manager[(int)UILayer.FRONT].CreateUIElement(Vector2.up*GRID_SZ*4.5f,5000,UIElementType.POPUP_POWER_READY);
 										}
 									}
 								}
@@ -4301,8 +4300,8 @@ namespace Ralvelia
 					}
 					else
 					{
-						ui_manager[0].DestroyAll();
-						ui_manager[1].DestroyAll();
+						ui_manager[(int)UILayer.BACK].DestroyAll();
+						ui_manager[(int)UILayer.FRONT].DestroyAll();
 						sub_state = (int)GameplayState.GAMEOVER;
 						state_timer = 0f;
 						grid.SelectNothing();
@@ -4339,8 +4338,8 @@ namespace Ralvelia
 					}
 					else
 					{
-						ui_manager[0].DestroyAll();
-						ui_manager[1].DestroyAll();
+						ui_manager[(int)UILayer.BACK].DestroyAll();
+						ui_manager[(int)UILayer.FRONT].DestroyAll();
 						sub_state = (int)GameplayState.GAMEOVER;
 						state_timer = 0f;
 						audio.PlayCue((int)SoundCue.GAMEOVER);
@@ -4355,7 +4354,7 @@ namespace Ralvelia
 						state_timer = 0f;
 						// One row is scrambled every 0.03 s, from row 0 until past the tallest
 						// stack or the 18th row, then play resumes through GROW.
-						if(scramble_row>grid.tallest_combined || scramble_row>= 18)
+						if(scramble_row>grid.tallest_combined || scramble_row>= Grid.ROWS)
 						{
 							sub_state = (int)GameplayState.GROW;
 						}
@@ -4389,8 +4388,8 @@ namespace Ralvelia
 					}
 					else
 					{
-						ui_manager[0].DestroyAll();
-						ui_manager[1].DestroyAll();
+						ui_manager[(int)UILayer.BACK].DestroyAll();
+						ui_manager[(int)UILayer.FRONT].DestroyAll();
 						sub_state = (int)GameplayState.GAMEOVER;
 						state_timer = 0f;
 						audio.PlayCue((int)SoundCue.GAMEOVER);
@@ -4440,14 +4439,14 @@ namespace Ralvelia
 								aa++;
 							}
 						}
-						achievements.AchieveMax(1,aa);
-						achievements.AchieveMax(5,best_blocks[0]);
-						achievements.AchieveMax(7,best_blocks[2]);
+						achievements.AchieveMax((int)AchieveType.MODES_20_EACH,aa);
+						achievements.AchieveMax((int)AchieveType.THINK_15000,best_blocks[(int)GameMode.THINK]);
+						achievements.AchieveMax((int)AchieveType.CRUSH_15000,best_blocks[(int)GameMode.CRUSH]);
 						// Times go to achievements in hundredths of a second.
-						achievements.AchieveMax(6,(long)(best_time[1]*100f));
-						achievements.AchieveMax(8,(long)(best_time[2]*100f));
+						achievements.AchieveMax((int)AchieveType.REACT_150,(long)(best_time[(int)GameMode.REACT]*100f));
+						achievements.AchieveMax((int)AchieveType.CRUSH_150,(long)(best_time[(int)GameMode.CRUSH]*100f));
 						SendGCScores();
-						ui_manager[2].CreateUIElement(Vector2.zero,4000,UIElementType.GAME_OVER);
+						ui_manager[(int)UILayer.TOP].CreateUIElement(Vector2.zero,4000,UIElementType.GAME_OVER);
 						sub_state = (int)GameplayState.GAMEOVER_MENU;
 						danger_level = 0f;
 					}
@@ -4461,7 +4460,7 @@ namespace Ralvelia
 						case 0:
 							sub_state = (int)GameplayState.BONUS;
 							state_timer = 0f;
-							ui_manager[2].DestroyAll();
+							ui_manager[(int)UILayer.TOP].DestroyAll();
 							// Both exits clear the grid and save before leaving. Replay waits 0.5
 							// s in BONUS, and RESTART returns to the levels screen.
 							grid.Clear();
@@ -4471,7 +4470,7 @@ namespace Ralvelia
 						case 9:
 							sub_state = (int)GameplayState.RESTART;
 							state_timer = 0f;
-							ui_manager[2].DestroyAll();
+							ui_manager[(int)UILayer.TOP].DestroyAll();
 							grid.Clear();
 							audio.PlayCue((int)SoundCue.BACK);
 							MusicFadeOut();
@@ -4503,9 +4502,9 @@ namespace Ralvelia
 					break;
 				}
 				ParticlesUpdate();
-				ui_manager[0].Update(true);
-				ui_manager[1].Update(true);
-				ui_manager[2].Update(true);
+				ui_manager[(int)UILayer.BACK].Update(true);
+				ui_manager[(int)UILayer.FRONT].Update(true);
+				ui_manager[(int)UILayer.TOP].Update(true);
 				BackgroundUpdate ();
 			}
 			else //PAUSED!
@@ -4523,13 +4522,13 @@ namespace Ralvelia
 		public void PowerDeathEffects()
 		{
 			Vector2 pos = Vector2.up*GRID_SZ*8.5f;
-			for(int j=0;j<7;j++)
+			for(int j=0;j<Grid.COLS;j++)
 			{
 				pos.x = (j-3)*GRID_SZ;
-				particle_bg.CreateSimpleDown(pos,46,18f,-0.03f, C_ui_fg1,1f,UnityEngine.Random.Range((float)CS,1f), UnityEngine.Random.Range(-0.1f,-0.5f) );
-				particle_bg.CreateSimpleDown(pos,50,RGame.GRID_SZD,0f, C_ui_hi0,1f,UnityEngine.Random.Range((float)CS,1f), UnityEngine.Random.Range(-0.3f,-1f) );
+				particle_bg.CreateSimpleDown(pos,(int)AtlasIndex.BOX_CORNER2,18f,-0.03f, C_ui_fg1,1f,UnityEngine.Random.Range((float)CS,1f), UnityEngine.Random.Range(-0.1f,-0.5f) );
+				particle_bg.CreateSimpleDown(pos,(int)AtlasIndex.BOX_OUTLINE2,RGame.GRID_SZD,0f, C_ui_hi0,1f,UnityEngine.Random.Range((float)CS,1f), UnityEngine.Random.Range(-0.3f,-1f) );
 			}
-			ui_manager[1].CreateUIElement(Vector2.up*GRID_SZ*4.5f,5000,UIElementType.POPUP_POWER_DESTROYED);
+			ui_manager[(int)UILayer.FRONT].CreateUIElement(Vector2.up*GRID_SZ*4.5f,5000,UIElementType.POPUP_POWER_DESTROYED);
 		}
 		public void UsePower()
 		{
@@ -4540,27 +4539,27 @@ namespace Ralvelia
 			grid.SelectNothing();
 			switch(power_selected)
 			{
-			case 1:
+			case (int)PowerType.SLOW:
 				PowerSlowDown();
 				audio.PlayCue((int)SoundCue.POWER_SLOW_DOWN);
 				break;
-			case 3:
+			case (int)PowerType.DESOLO:
 				PowerDisconnects();
 				audio.PlayCue((int)SoundCue.POWER_NO_CONNECTS);
 				break;
-			case 0:
+			case (int)PowerType.SCRAMBLE:
 				PowerScramble();
 				audio.PlayCue((int)SoundCue.POWER_MIX_UP);
 				break;
-			case 5:
+			case (int)PowerType.DESATURATE:
 				PowerDesaturate();
 				audio.PlayCue((int)SoundCue.POWER_DESATURATE);
 				break;
-			case 4:
+			case (int)PowerType.COLOR_BLAST:
 				PowerColorBlast();
 				audio.PlayCue((int)SoundCue.POWER_COLOR_BLAST);
 				break;
-			case 2:
+			case (int)PowerType.CHOPPER:
 				PowerChopper();
 				audio.PlayCue((int)SoundCue.POWER_CHOP);
 				break;
@@ -4576,7 +4575,7 @@ namespace Ralvelia
 				if(power_used[i] >= 5)
 					aa++;
 			}
-			achievements.AchieveMax(0,aa);
+			achievements.AchieveMax((int)AchieveType.POWERS_5_EACH,aa);
 		}
 		public void PowerSlowDown()
 		{
@@ -4665,9 +4664,9 @@ namespace Ralvelia
 			case (int)PauseState.INIT:
 				// INIT is re-entered when coming back from options, so a PAUSE element is created
 				// only if none exists.
-				if(ui_manager[2].TypeExists(UIElementType.PAUSE) == false)
+				if(ui_manager[(int)UILayer.TOP].TypeExists(UIElementType.PAUSE) == false)
 				{
-					ui_manager[2].CreateUIElement(center,7000,UIElementType.PAUSE);
+					ui_manager[(int)UILayer.TOP].CreateUIElement(center,7000,UIElementType.PAUSE);
 				}
 				pause_state = (int)PauseState.MENU;
 				pause_timer = 0f;
@@ -4681,15 +4680,15 @@ namespace Ralvelia
 					case 9:
 						pause_state = (int)PauseState.OUT_PLAYING;
 						pause_timer = 0f;
-						ui_manager[2].DestroyAll();
+						ui_manager[(int)UILayer.TOP].DestroyAll();
 						audio.PlayCue((int)SoundCue.CONFIRM);
 						break;
 					case 1:
 						pause_state = (int)PauseState.OUT_QUITING;
 						pause_timer = 0f;
-						ui_manager[2].DestroyAll();
-						ui_manager[0].DestroyAll();
-						ui_manager[1].DestroyAll();
+						ui_manager[(int)UILayer.TOP].DestroyAll();
+						ui_manager[(int)UILayer.BACK].DestroyAll();
+						ui_manager[(int)UILayer.FRONT].DestroyAll();
 						grid.Clear();
 						audio.PlayCue((int)SoundCue.BACK);
 						MusicFadeOut();
@@ -4697,7 +4696,7 @@ namespace Ralvelia
 					case 2:
 						pause_state = (int)PauseState.OUT_OPTIONS;
 						pause_timer = 0f;
-						ui_manager[2].DestroyAll();
+						ui_manager[(int)UILayer.TOP].DestroyAll();
 						audio.PlayCue((int)SoundCue.CONFIRM);
 						break;
 					case 10:

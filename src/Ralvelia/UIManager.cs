@@ -468,7 +468,7 @@ namespace Ralvelia
 			DrawRow(e,-35f,"XP",game.ConvertToScore(game.game_xp)+"$",LINE_SCALE,game.C_ui_hi1);
 			Achievements a = game.achievements;
 			DrawRow(e,-8f,"ACHIEVEMENTS",a.GetAchievementCount().ToString()+"/10",LINE_SCALE,game.C_ui_hi1);
-			for(int j=0;j<10;j++)
+			for(int j=0;j<(int)AchieveType.NUM_ACHIEVEMENTS;j++)
 			{
 				DrawRow(e,16f+j*19f,a.achieve_names[j],(a.achieve_complete[j]==true ? "DONE" : "-"),LINE_SCALE,(a.achieve_complete[j]==true ? game.C_ui_hi4 : game.C_ui_hi3));
 			}
