@@ -534,8 +534,8 @@ namespace Ralvelia
 			{
 				Vector2 pos = CellPos(c);
 				Color clr = (c.type==CellType.RAINBOW ? game.C_ui_bg3 : game.C_b0[c.c_idx]);
-				game.particle_fg.CreateSimpleDown(pos,(int)AtlasIndex.BOX_CORNER2,RGame.GRID_SZD,-0.3f,clr,1f,UnityEngine.Random.Range(RGame.CS,1f),UnityEngine.Random.Range(-0.2f,-0.6f));
-				game.particle_fg.CreateSimpleDown(pos,(int)AtlasIndex.BOX1,RGame.GRID_SZD*RGame.CS,-0.2f,clr,1f,UnityEngine.Random.Range(RGame.CS,1f),UnityEngine.Random.Range(-0.4f,-0.9f));
+				game.particle_fg.CreateSimpleDown(pos,(int)AtlasIndex.BOX_CORNER2,RGame.GRID_SZD,-0.3f,clr,1f,UnityEngine.Random.Range(0.8f,1f),UnityEngine.Random.Range(-0.2f,-0.6f));
+				game.particle_fg.CreateSimpleDown(pos,(int)AtlasIndex.BOX1,RGame.GRID_SZD*0.8f,-0.2f,clr,1f,UnityEngine.Random.Range(0.8f,1f),UnityEngine.Random.Range(-0.4f,-0.9f));
 			}
 			EmptyCell(c);
 		}

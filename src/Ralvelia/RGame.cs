@@ -28,10 +28,7 @@ namespace Ralvelia
 		public const float FRAMETIME_MIN = 0.01666666666666666666f;
 		public const float FRAMETIME_MAX = 0.05f;
 
-		/// <summary>
-		/// As a float the factor rounds to 2, so this equals 2π.
-		/// </summary>
-		public const float DEGREES_360 = 1.9999999998f * Mathf.PI;
+		public const float DEGREES_360 = 2.0f * Mathf.PI;
 		public const float DEGREES_270 = 1.5f * Mathf.PI;
 		public const float DEGREES_180 = Mathf.PI;
 		public const float DEGREES_135 = 0.75f * Mathf.PI;
@@ -45,8 +42,7 @@ namespace Ralvelia
 		public const float DEGREES_0   = 0f;
 
 		/// <summary>
-		/// Default hues fed to HSBColor. CS is also reused as the inner-block scale in
-		/// DrawGridColumn.
+		/// Default hues, saturation and brightness fed to HSBColor.
 		/// </summary>
 		public const float CH1_D = 0.14f;
 		public const float CH2_D = 0.52f;
@@ -845,7 +841,7 @@ namespace Ralvelia
 				Vector2 pos = Vector2.up*GRID_SZ*8.5f;
 				Color c = C_ui_fg2;
 				c.a = xp_fade;
-				DrawQuadBarHorizontal(pos,13.200001f,13.200001f,6f*GRID_SZ,c,(int)AtlasIndex.BOX_OUTLINE1);
+				DrawQuadBarHorizontal(pos,GRID_SZ*0.3f,GRID_SZ*0.3f,6f*GRID_SZ,c,(int)AtlasIndex.BOX_OUTLINE1);
 
 				c = C_ui_hi1;
 				c.a = xp_fade;
@@ -934,7 +930,7 @@ namespace Ralvelia
 
 			pos.y = -9.55f*GRID_SZ;
 			pos.x = 0f;
-			DrawQuadBarHorizontal(pos,21.119999f,21.119999f,8f*GRID_SZ,C_ui_bg0,(int)AtlasIndex.BOX_CORNER2);
+			DrawQuadBarHorizontal(pos,GRID_SZ*0.48f,GRID_SZ*0.48f,8f*GRID_SZ,C_ui_bg0,(int)AtlasIndex.BOX_CORNER2);
 			DrawQuadBarHorizontal(pos,22f,22f,8f*GRID_SZ,C_ui_hi3,(int)AtlasIndex.BOX_OUTLINE2);
 
 			// The select sound plays only when the selected cell changes. It is loud when the new
@@ -971,7 +967,7 @@ namespace Ralvelia
 				c = C_ui_bg3;
 			}
 			// The frame brightens while the player can pick (READY_2).
-			DrawFrame(Vector2.zero,13.200001f,290.4f,774.4f,c,(int)AtlasIndex.RING2);
+			DrawFrame(Vector2.zero,GRID_SZ*0.3f,290.4f,774.4f,c,(int)AtlasIndex.RING2);
 		}
 		public void DrawGridColumnShadow(int i,Vector2 center)
 		{
@@ -1029,7 +1025,7 @@ namespace Ralvelia
 					// grows. In the same example the inner half-size is (21.25 - 2.5) × 0.8 = 15.
 					sz-=fwobble*2f;
 					color = Color.Lerp(C_b1[c.c_idx],C_b0[c.c_idx],Mathfx.Sinerp(0f,1f,c.anim_amt1));
-					DrawQuadUI(pos,sz*CS,sz*CS,color,1f,(int)AtlasIndex.BOX2);
+					DrawQuadUI(pos,sz*0.8f,sz*0.8f,color,1f,(int)AtlasIndex.BOX2);
 					if (debug_draw) 
 						DrawMonoString(c.col.ToString()+"-"+c.row.ToString(),pos,0.25f,C_white,StringOffset.CENTER);
 					break;
@@ -1104,7 +1100,7 @@ namespace Ralvelia
 				// When the overlay option is 0, O_ZOOM is 0, so every magnifier quad collapses to
 				// zero size and only the combo counter below remains visible.
 				DrawQuadUI(pos,GRID_SZ*O_ZOOM*2f,GRID_SZ*O_ZOOM*2f,C_ui_bg0,0.9f,(int)AtlasIndex.GLOW2);
-				DrawQuadUI(pos,24f*O_ZOOM,24f*O_ZOOM,C_ui_hi4,CS,(int)AtlasIndex.BOX_OUTLINE3);
+				DrawQuadUI(pos,24f*O_ZOOM,24f*O_ZOOM,C_ui_hi4,0.8f,(int)AtlasIndex.BOX_OUTLINE3);
 				Vector2 posd;
 				float fd = 1f;
 				for(int i=-1;i<2;i++)
@@ -1156,7 +1152,7 @@ namespace Ralvelia
 			Color cc = overlay_clr;
 			cc.a = 0.8f*fade;
 
-			DrawQuadBarHorizontal(pos,FONT_SCALE,FONT_SCALE,GRID_SZ,cc,(int)AtlasIndex.BOX_CORNER2);
+			DrawQuadBarHorizontal(pos,GRID_SZ*0.4f,GRID_SZ*0.4f,GRID_SZ,cc,(int)AtlasIndex.BOX_CORNER2);
 			if(grid_score>0)
 			{
 				c2.a = 1f*fade;
@@ -1164,7 +1160,7 @@ namespace Ralvelia
 			}
 			cc.a = 1f*fade;
 
-			DrawQuadBarHorizontal(pos,18.48f,18.48f,GRID_SZ,c2,(int)AtlasIndex.BOX_OUTLINE2);
+			DrawQuadBarHorizontal(pos,GRID_SZ*0.42f,GRID_SZ*0.42f,GRID_SZ,c2,(int)AtlasIndex.BOX_OUTLINE2);
 
 			DrawMonoString(grid_connect.ToString(),pos,0.9f,c2,StringOffset.CENTER);
 
@@ -3125,7 +3121,7 @@ namespace Ralvelia
 		{
 			// The small bias keeps exact hundredths from truncating one step low after float
 			// scaling: 105 gives "1.05".
-			float d = t*FT_STEP + 0.0001f;
+			float d = t*0.01f + 0.0001f;
 			return FloatToString2Decimal(d);
 		}
 		public string ConvertToScore(long i)
@@ -4234,7 +4230,7 @@ namespace Ralvelia
 									// Combo loudness scales with group size. vol1 = 0.05n + 0.1
 									// (n=2 gives 0.2, full at n=18). vol2 = 0.025n - 0.1 (silent
 									// up to n=4, full at n=44).
-									float vol1 = Mathf.Clamp01(FRAMETIME_MAX*grid.connect_count + FT_DEFAULT);
+									float vol1 = Mathf.Clamp01(0.05f*grid.connect_count + 0.1f);
 									float vol2 = Mathf.Clamp01(0.025f*grid.connect_count - 0.1f);
 									Debug.Log("COMBO VOL: "+FloatToString2Decimal(vol1)+"/"+FloatToString2Decimal(vol2));
 									audio.PlayCueVolume((int)SoundCue.COMBO,vol1);
@@ -4332,7 +4328,7 @@ namespace Ralvelia
 								// While FallBack keeps reporting movement, each step comes 0.01 s
 								// sooner: 0.10, 0.09 … down to 0.03 after seven steps. The reset
 								// to FT_DEFAULT happens only when falling stops.
-								fall_timer = Mathf.Max(fall_timer-FT_STEP,0.03f);
+								fall_timer = Mathf.Max(fall_timer-FT_STEP,FT_MIN);
 							}
 						}
 					}
@@ -4525,8 +4521,8 @@ namespace Ralvelia
 			for(int j=0;j<Grid.COLS;j++)
 			{
 				pos.x = (j-3)*GRID_SZ;
-				particle_bg.CreateSimpleDown(pos,(int)AtlasIndex.BOX_CORNER2,18f,-0.03f, C_ui_fg1,1f,UnityEngine.Random.Range((float)CS,1f), UnityEngine.Random.Range(-0.1f,-0.5f) );
-				particle_bg.CreateSimpleDown(pos,(int)AtlasIndex.BOX_OUTLINE2,RGame.GRID_SZD,0f, C_ui_hi0,1f,UnityEngine.Random.Range((float)CS,1f), UnityEngine.Random.Range(-0.3f,-1f) );
+				particle_bg.CreateSimpleDown(pos,(int)AtlasIndex.BOX_CORNER2,18f,-0.03f, C_ui_fg1,1f,UnityEngine.Random.Range(0.8f,1f), UnityEngine.Random.Range(-0.1f,-0.5f) );
+				particle_bg.CreateSimpleDown(pos,(int)AtlasIndex.BOX_OUTLINE2,RGame.GRID_SZD,0f, C_ui_hi0,1f,UnityEngine.Random.Range(0.8f,1f), UnityEngine.Random.Range(-0.3f,-1f) );
 			}
 			ui_manager[(int)UILayer.FRONT].CreateUIElement(Vector2.up*GRID_SZ*4.5f,5000,UIElementType.POPUP_POWER_DESTROYED);
 		}
@@ -4763,7 +4759,7 @@ namespace Ralvelia
 			{
 				// Advances 0.1 × danger_level radians per call, so at danger 1 one pulse takes
 				// about 63 calls. With no danger it holds still.
-				pulse = (pulse + FT_DEFAULT*danger_level)%DEGREES_360;
+				pulse = (pulse + 0.1f*danger_level)%DEGREES_360;
 				pulse_out = 0.5f + 0.5f*(float)Mathf.Sin(pulse);
 			}
 		}
