@@ -863,8 +863,7 @@ namespace Ralvelia
 			{
 				if(pm.particle[i].alive==true)
 				{
-					Color c = pm.particle[i].color;
-					DrawQuad(pm.particle[i].position,pm.particle[i].scale,c,pm.particle[i].tex_index);
+					DrawQuad(pm.particle[i].position,pm.particle[i].scale,pm.particle[i].color,pm.particle[i].tex_index);
 				}
 			}
 		}
@@ -875,8 +874,7 @@ namespace Ralvelia
 			{
 				if(pm.particle[i].alive==true)
 				{
-					Color c = pm.particle[i].color;
-					DrawQuad(pm.particle[i].position,pm.particle[i].scale,c,pm.particle[i].tex_index);
+					DrawQuad(pm.particle[i].position,pm.particle[i].scale,pm.particle[i].color,pm.particle[i].tex_index);
 				}
 			}
 		}
@@ -2597,11 +2595,10 @@ namespace Ralvelia
 			float fscale = scale*FONT_SCALE;
 			float fscale2 = fscale*0.8f;
 			float md = FONT_SPACING;
-			StringOffset st = so;
 			// CENTER puts the middle glyph on position. For "123" at scale 0.5 (spacing 22) the
 			// glyph centres are at -22, 0, 22. LEFT puts the left edge on position, and RIGHT the
 			// right edge.
-			switch(st)
+			switch(so)
 			{
 			case StringOffset.CENTER:
 				position.x -= (slen-1)*0.5f*md*scale; //subtract half length
@@ -3051,7 +3048,7 @@ namespace Ralvelia
 			Vector2 vd;
 			vd.x = vec1.x-vec2.x;
 			vd.y = vec1.y-vec2.y;
-			return (float)Mathf.Atan2(-vd.y,vd.x);
+			return Mathf.Atan2(-vd.y,vd.x);
 		}
 		public float ClampAngle(float a1)
 		{
@@ -3114,8 +3111,7 @@ namespace Ralvelia
 			// "4.06".
 			int d = (int)(t*100f);
 			int d2 = d%100;
-			string s = (d/100).ToString()+"."+(d2<10 ? "0" : "" ) + d2.ToString();
-			return s;
+			return (d/100).ToString()+"."+(d2<10 ? "0" : "" ) + d2.ToString();
 		}
 		public string LongTo2Decimal(long t)
 		{
@@ -4760,7 +4756,7 @@ namespace Ralvelia
 				// Advances 0.1 × danger_level radians per call, so at danger 1 one pulse takes
 				// about 63 calls. With no danger it holds still.
 				pulse = (pulse + 0.1f*danger_level)%DEGREES_360;
-				pulse_out = 0.5f + 0.5f*(float)Mathf.Sin(pulse);
+				pulse_out = 0.5f + 0.5f*Mathf.Sin(pulse);
 			}
 		}
 		//************************************************************************
