@@ -2590,7 +2590,7 @@ namespace Ralvelia
 			if(slen+quadIndex>=numTotalQuads)
 				return;
 			
-			int left_top = 0;
+			int tex_index = 0;
 			int i0; 
 			float fscale = scale*FONT_SCALE;
 			float fscale2 = fscale*0.8f;
@@ -2614,8 +2614,8 @@ namespace Ralvelia
 			{
 				// Characters with no glyph, spaces among them, draw nothing but still advance the
 				// pen, so they act as blanks.
-				left_top = GetTexFromChar(s[i],outline);
-				if(left_top>-1)
+				tex_index = GetTexFromChar(s[i],outline);
+				if(tex_index>-1)
 				{
 					i0 = quadIndex*4;
 					vertices[i0].x = position.x - fscale;
@@ -2633,19 +2633,19 @@ namespace Ralvelia
 					
 					colors[i0]   = colors[i0 +1] = colors[i0+2] = colors[i0+3] = color;				
 					//BL->TL
-					UVs[i0].x = atlas_left_top[left_top].x;
-					UVs[i0+1].x = atlas_left_top[left_top].x;
+					UVs[i0].x = atlas_left_top[tex_index].x;
+					UVs[i0+1].x = atlas_left_top[tex_index].x;
 					
 					//TR->BR
-					UVs[i0+2].x = atlas_right_bottom[left_top].x;
-					UVs[i0+3].x = atlas_right_bottom[left_top].x;
+					UVs[i0+2].x = atlas_right_bottom[tex_index].x;
+					UVs[i0+3].x = atlas_right_bottom[tex_index].x;
 					
 					//TR->TL
-					UVs[i0+2].y = atlas_left_top[left_top].y;
-					UVs[i0+3].y = atlas_right_bottom[left_top].y;
+					UVs[i0+2].y = atlas_left_top[tex_index].y;
+					UVs[i0+3].y = atlas_right_bottom[tex_index].y;
 					//BL->BR
-					UVs[i0].y = atlas_right_bottom[left_top].y;
-					UVs[i0+1].y = atlas_left_top[left_top].y;
+					UVs[i0].y = atlas_right_bottom[tex_index].y;
+					UVs[i0+1].y = atlas_left_top[tex_index].y;
 					quadIndex++;
 				}
 				position.x += md*scale;
@@ -4423,15 +4423,15 @@ namespace Ralvelia
 
 						AddTimeAndBlocks(game_score,game_time);
 						// Achievement 1 counts modes played at least 20 times.
-						int aa = 0;
+						int count = 0;
 						for(int i=0;i<3;i++)
 						{
 							if(mode_played[i]>=20)
 							{
-								aa++;
+								count++;
 							}
 						}
-						achievements.AchieveMax((int)AchieveType.MODES_20_EACH,aa);
+						achievements.AchieveMax((int)AchieveType.MODES_20_EACH,count);
 						achievements.AchieveMax((int)AchieveType.THINK_15000,best_blocks[(int)GameMode.THINK]);
 						achievements.AchieveMax((int)AchieveType.CRUSH_15000,best_blocks[(int)GameMode.CRUSH]);
 						// Times go to achievements in hundredths of a second.
@@ -4560,14 +4560,14 @@ namespace Ralvelia
 			power_acquired = 0;
 			power_required+=250;
 			power_ready = false;
-			long aa = 0;
+			long count = 0;
 			// Achievement 0 tracks how many different powers have been used at least 5 times.
 			for(int i=0;i<6;i++)
 			{
 				if(power_used[i] >= 5)
-					aa++;
+					count++;
 			}
-			achievements.AchieveMax((int)AchieveType.POWERS_5_EACH,aa);
+			achievements.AchieveMax((int)AchieveType.POWERS_5_EACH,count);
 		}
 		public void PowerSlowDown()
 		{
