@@ -93,8 +93,8 @@ public class HudTests
 		p.game.achievements.AchieveMax(3, 10);
 		Assert.Equal(2000, p.game.game_xp);
 		p.Frames(30);
-		UIElement first = p.game.ui_manager[2].ui_element[0];
-		UIElement second = p.game.ui_manager[2].ui_element[1];
+		UIElement first = p.game.ui_manager[(int)UILayer.TOP].ui_element[0];
+		UIElement second = p.game.ui_manager[(int)UILayer.TOP].ui_element[1];
 		Assert.Equal(UIElementType.POPUP_GOAL, first.type);
 		Assert.Equal(p.game.achievements.achieve_names[4], first.s1);
 		Assert.True(first.fade > 0f);
@@ -114,10 +114,10 @@ public class HudTests
 	{
 		Play p = Play.StillGame();
 		p.game.AddXP(1000);
-		Assert.False(p.game.ui_manager[2].TypeExists(UIElementType.POPUP_UNLOCK));
+		Assert.False(p.game.ui_manager[(int)UILayer.TOP].TypeExists(UIElementType.POPUP_UNLOCK));
 		p.game.AddXP(1);
-		Assert.True(p.game.ui_manager[2].TypeExists(UIElementType.POPUP_UNLOCK));
-		Assert.Equal("SLOW", p.game.ui_manager[2].ui_element[0].s2);
+		Assert.True(p.game.ui_manager[(int)UILayer.TOP].TypeExists(UIElementType.POPUP_UNLOCK));
+		Assert.Equal("SLOW", p.game.ui_manager[(int)UILayer.TOP].ui_element[0].s2);
 	}
 
 	[Fact]
